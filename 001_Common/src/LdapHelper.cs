@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using LannoBex.Common.Business;
 using LannoBex.Common.Helper;
+using LannoBex.Common.DirectoryServicesManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ using System;
 using LannoBex.Common.Models;
 using LannoBex.Common.Contants;
 using LannoBex.Common.Helper;
+using LannoBex.Common.DirectoryServicesManager;
 using System.Text.RegularExpressions;
 
 namespace LannoBex.Common.Business
@@ -23,7 +24,7 @@ namespace LannoBex.Common.Business
         public ConditionEngineBusiness()
         {
             RunnedConditionNames = new List<(Guid, bool)>();
-            cacheLog = new FileLogHelper(PathConstants.FileLogPath.ToAttachPath("cacheLog.txt"));
+            cacheLog = new FileLogHelper("cacheLog.txt".ToAttachPath(PathConstants.FileLogPath));
         }
 
         /// <summary>

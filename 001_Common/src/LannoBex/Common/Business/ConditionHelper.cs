@@ -237,7 +237,7 @@ namespace LannoBex.Common.Business
             return new ConditionItem(AppendBehaviour, order, "Append", true);
         }
 
-        public static ConditionItem GetNoneConditionItem(int order)
+        public static ConditionItem GetNoneConditionItem(int order = 1)
         {
             return new ConditionItem(NoneGuid, order, "-- Select --", true);
         }
@@ -322,17 +322,17 @@ namespace LannoBex.Common.Business
             return new ConditionItem(EndsWithsGuid, order, "Ends With", true);
         }
 
-        public static ConditionItem GetMatchesNameConditionItem(int order)
+        public static ConditionItem GetMatchesNameConditionItem(int order = 1)
         {
             return new ConditionItem(MatchesNameGuid, order, "Matches name", true);
         }
 
-        public static ConditionItem GetMatchesValueConditionItem(int order)
+        public static ConditionItem GetMatchesValueConditionItem(int order = 1)
         {
             return new ConditionItem(MatchesValueGuid, order, "Matches Value", true);
         }
 
-        public static ConditionItem GetMatchesNameAndValueConditionItem(int order)
+        public static ConditionItem GetMatchesNameAndValueConditionItem(int order = 1)
         {
             return new ConditionItem(MatchesNameAndValueGuid, order, "Matches name and Value", true);
         }

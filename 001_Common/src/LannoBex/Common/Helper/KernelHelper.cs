@@ -19,6 +19,15 @@ namespace LannoBex.Common.Helper
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
             public string szTypeName;
         }
+        /// <summary>
+        /// Input record for GetLastInputInfo; cbSize must hold the record size, dwTime gets the tick count of the last input.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct LASTINPUTINFO
+        {
+            public uint cbSize;
+            public uint dwTime;
+        }
         public const uint LVM_FIRST = 4096u;
         public const uint LVM_GETIMAGELIST = 4098u;
         public const uint LVM_SETIMAGELIST = 4099u;
@@ -36,6 +45,7 @@ namespace LannoBex.Common.Helper
         public const uint SHGFI_USEFILEATTRIBUTES = 16u;
         public const int WM_NCLBUTTONDOWN = 161;
         public const int HT_CAPTION = 2;
+        public const int HTCAPTION = HT_CAPTION;
 
         [DllImport("User32.dll")]
         public static extern bool LockWorkStation();

@@ -107,7 +107,7 @@ namespace LannoBex.Common.Helper
                 // next call rather than remembered.
                 if (domain.IsNullOrEmpty())
                 {
-                    string computerDomain = ActiveDirectory.Domain.GetComputerDomain().Name;
+                    string computerDomain = Domain.GetComputerDomain().Name;
                     if (!computerDomain.IsNullOrEmpty())
                     {
                         SharedMemory.AddOrUpdate(key, computerDomain);
@@ -136,7 +136,7 @@ namespace LannoBex.Common.Helper
                 var domainsid = SharedMemory.Get<string>(key);
                 if (domainsid.IsNullOrEmpty())
                 {
-                    string computerDomain = ActiveDirectory.Domain.GetComputerDomain().Name;
+                    string computerDomain = Domain.GetComputerDomain().Name;
 
                     DirectoryEntry entry = new DirectoryEntry("LDAP://" + computerDomain);
                     // objectSID on the domain root is the binary domain SID, and it is converted
@@ -173,7 +173,7 @@ namespace LannoBex.Common.Helper
                 // again on every call.
                 if (totalers == 0)
                 {
-                    string rootDomain = ActiveDirectory.Domain.GetComputerDomain().Name;
+                    string rootDomain = Domain.GetComputerDomain().Name;
                     using (DirectoryEntry directoryEntry = new DirectoryEntry($"LDAP://{rootDomain}"))
                     {
                         using (DirectorySearcher searcher = new DirectorySearcher(directoryEntry)

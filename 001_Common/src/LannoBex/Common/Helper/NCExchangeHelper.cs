@@ -1,4 +1,3 @@
-using Microsoft.Exchange.Data.Common;
 using Microsoft.PowerShell;
 using LannoBex.Common.Helper;
 using LannoBex.Common.Model;
@@ -92,7 +91,7 @@ namespace LannoBex.Common.Helper
         /// false, the session is only a test and is removed right away. The resulting failure
         /// carries the message and HResult from SetSession.
         /// </summary>
-        public PowerShellResultItem<bool> CheckConnection(string exchangeUrl, bool setSession)
+        public PowerShellResultItem<bool> CheckConnection(string exchangeUrl, bool setSession = true)
         {
             PowerShellResultItem<bool> res = new PowerShellResultItem<bool>();
             // AuthenticationMechanism.Default is passed as an int, so the switch in SetSession

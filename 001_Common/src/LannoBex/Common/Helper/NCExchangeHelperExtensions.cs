@@ -3,6 +3,7 @@ using LannoBex.Common.Contants;
 using LannoBex.Common.Interface;
 using LannoBex.Common.Item;
 using System;
+using System.Linq;
 using System.Management.Automation;
 using System.Reflection;
 
@@ -51,7 +52,9 @@ namespace LannoBex.Common.Helper
 
                         case "string":
                             if (psObject.Properties[prop.Name]?.Value == null) break;
-                            prop.SetValue(mailboxDb, Convert.ToString(psObject.Properties[prop.Name].Value));
+                            // A list such as Recipients is joined into its addresses.
+                            var value = psObject.Properties[prop.Name].Value;
+                            prop.SetValue(mailboxDb, value is System.Collections.IEnumerable list && !(value is string) ? string.Join(", ", list.Cast<object>()) : Convert.ToString(value));
                             break;
 
                         case "datetime":
@@ -72,6 +75,14 @@ namespace LannoBex.Common.Helper
                 }
             }
             return mailboxDb;
+        }
+
+        /// <summary>
+        /// Copies the properties of any object (for example an item already mapped) onto a new T.
+        /// </summary>
+        public static T ToMap<T>(this object item)
+        {
+            return (item as PSObject ?? new PSObject(item)).ToMap<T>();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace LannoBex.Common.Helper
             ProcessCode = 0;
         }
 
-        public PowerShellResultItem(bool isOk, T data, string message, int processCode)
+        public PowerShellResultItem(bool isOk, T data, string message = "", int processCode = 0)
         {
             IsOk = isOk;
             Data = data;

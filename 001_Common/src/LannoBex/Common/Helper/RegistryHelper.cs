@@ -3,6 +3,32 @@ using System;
 
 namespace LannoBex.Common.Helper
 {
+    /// <summary>
+    /// The (ok, value) pair GetValue returns, read as Succeeded/Value or exists/value, or
+    /// deconstructed.
+    /// </summary>
+    public struct RegistryResult<T>
+    {
+        public bool Succeeded { get; }
+        public T Value { get; }
+        public bool exists => Succeeded;
+        public T value => Value;
+
+        public RegistryResult(bool succeeded, T val)
+        {
+            Succeeded = succeeded;
+            Value = val;
+        }
+
+        public void Deconstruct(out bool succeeded, out T val)
+        {
+            succeeded = Succeeded;
+            val = Value;
+        }
+
+        public static implicit operator RegistryResult<T>((bool, T) result) => new RegistryResult<T>(result.Item1, result.Item2);
+    }
+
     public class RegistryHelper : Singleton<RegistryHelper>
     {
         public readonly string BasePath = @"SOFTWARE\Telrilix Bilisim\LannoBex";
@@ -11,7 +37,7 @@ namespace LannoBex.Common.Helper
         /// key or value still gives (true, defVal), so callers cannot tell "absent" from "stored as
         /// default".
         /// </summary>
-        public (bool, T) GetValue<T>(string isim, T defVal = default)
+        public RegistryResult<T> GetValue<T>(string isim, T defVal = default)
         {
             try
             {

@@ -181,10 +181,10 @@ namespace LannoBex.Common.UIExtensions
         /// </summary>
         /// <param name="rtb"></param>
         /// <param name="content"></param>
-        /// <param name="foreColor"></param>
+        /// <param name="fontColor"></param>
         /// <param name="backColor"></param>
         public static void ToLog(this RichTextBox rtb, object content,
-            Color foreColor, Color backColor)
+            Color fontColor, Color backColor)
         {
             // No null check on rtb here; ToInvoke returns when it is null.
             if (content == null)
@@ -202,7 +202,7 @@ namespace LannoBex.Common.UIExtensions
                 rtb.ToInvoke(() =>
                 {
                     rtb.Select(rtb.TextLength, 0);
-                    rtb.SelectionColor = foreColor;
+                    rtb.SelectionColor = fontColor;
                     rtb.SelectionBackColor = backColor;
                     rtb.AppendText(DateTime.Now.ToString() + " - " + Convert.ToString(content) + Environment.NewLine);
 

@@ -1,0 +1,1 @@
+<p>--<br>{displayName}<br>{mail}<br>LannoBex Bilişim Hizmetleri</p>
