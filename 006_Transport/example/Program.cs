@@ -3,6 +3,7 @@ using Microsoft.Exchange.Data.Transport;
 using Microsoft.Exchange.Data.Transport.Routing;
 using System;
 using System.IO;
+using System.Linq;
 
 namespace LannoBex.Transport.Example
 {
@@ -19,14 +20,14 @@ namespace LannoBex.Transport.Example
 
         /// <summary>
         /// Arguments: input .eml, output .eml, envelope sender, the sender's directory DN ("" for a
-        /// sender outside the directory), recipients separated by ',' (an internal recipient as
+        /// sender outside the directory), then one argument per recipient (an internal recipient as
         /// address=DN).
         /// </summary>
         private static int Main(string[] args)
         {
             if (args.Length < 5)
             {
-                System.Console.Error.WriteLine("usage: LannoBex.Transport.Example.exe <in.eml> <out.eml> <sender> <senderDN|\"\"> <recipient[=DN]>[,...]");
+                System.Console.Error.WriteLine("usage: LannoBex.Transport.Example.exe <in.eml> <out.eml> <sender> <senderDN|\"\"> <recipient[=DN]>...");
                 return 2;
             }
 
@@ -42,7 +43,7 @@ namespace LannoBex.Transport.Example
                 mailItem.Properties[SenderDnProperty] = args[3];
             }
 
-            foreach (var item in args[4].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (var item in args.Skip(4))
             {
                 var parts = item.Split(new[] { '=' }, 2);
                 var recipient = mailItem.Recipients.Add(new RoutingAddress(parts[0]));

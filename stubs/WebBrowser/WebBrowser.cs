@@ -84,13 +84,34 @@ namespace Mono.WebKit
         /// <summary>Navigates to the url; a LoadStarted handler may cancel it.</summary>
         public void Go(string url, LoadFlags flags)
         {
+            Open(url, new Document(url, () => host?.Invalidate()));
+        }
+
+        /// <summary>Same as Reload(ReloadOption.None).</summary>
+        public void Reload() => Reload(ReloadOption.None);
+
+        /// <summary>
+        /// Loads the current document again (Mono's WebBrowser refreshes when its form is disabled by a
+        /// modal dialog). A written document has no source to fetch, so its text stays.
+        /// </summary>
+        public void Reload(ReloadOption option)
+        {
+            if (document != null)
+            {
+                Open(document.Url, document);
+            }
+        }
+
+        /// <summary>Raises the load events around making next the current document.</summary>
+        private void Open(string url, Document next)
+        {
             var started = new LoadStartedEventArgs(url, string.Empty);
             LoadStarted?.Invoke(this, started);
             if (started.Cancel)
             {
                 return;
             }
-            document = new Document(url, () => host?.Invalidate());
+            document = next;
             LoadCommited?.Invoke(this, new LoadCommitedEventArgs(url));
             LoadFinished?.Invoke(this, new LoadFinishedEventArgs(url));
             host?.Invalidate();
@@ -102,8 +123,6 @@ namespace Mono.WebKit
         public bool Back() => false;
         public bool Forward() => false;
         public void Home() => throw No;
-        public void Reload() => throw No;
-        public void Reload(ReloadOption option) => throw No;
         public void Stop() { }
         public void Go(int index) => throw No;
         public void Go(int index, bool relative) => throw No;

@@ -633,14 +633,12 @@ namespace LannoBex.Transport.Business
 
                                         headers.RemoveAll(HeaderId.Cc);
                                         existingRecipients.AddRange(recipientCCTrimArray);
-                                        foreach (var recipient in existingRecipients)
-                                        {
-                                            // One Cc header is written per address. IdnMapping
-                                            // turns non-ASCII labels into their ASCII (punycode)
-                                            // form, because AsciiTextHeader takes ASCII only.
-                                            var ccAddress = new AsciiTextHeader("Cc", (new IdnMapping().GetAscii(recipient)));
-                                            mailItem.AddHeader(ccAddress);
-                                        }
+                                        // One Cc header holds every address (AddHeader adds
+                                        // only a header not yet present). IdnMapping turns
+                                        // non-ASCII labels into their ASCII (punycode) form,
+                                        // because AsciiTextHeader takes ASCII only.
+                                        var ccAddress = new AsciiTextHeader("Cc", string.Join(", ", existingRecipients.Select(x => new IdnMapping().GetAscii(x))));
+                                        mailItem.AddHeader(ccAddress);
 
                                         recipientCCTrimArray = parametersOfAddToCC.Value.Split(',').TrimArray();
                                         foreach (var recipient in recipientCCTrimArray)
@@ -749,11 +747,8 @@ namespace LannoBex.Transport.Business
 
                                         headers2.RemoveAll(HeaderId.Bcc);
                                         existingRecipients2.AddRange(recipientBCCTrimArray);
-                                        foreach (var bccRecipient in existingRecipients2)
-                                        {
-                                            var bccAddress = new AsciiTextHeader("Bcc", (new IdnMapping().GetAscii(bccRecipient)));
-                                            mailItem.AddHeader(bccAddress);
-                                        }
+                                        var bccAddress = new AsciiTextHeader("Bcc", string.Join(", ", existingRecipients2.Select(x => new IdnMapping().GetAscii(x))));
+                                        mailItem.AddHeader(bccAddress);
 
                                         recipientBCCTrimArray = parametersOfAddToBCC.Value.Split(',').TrimArray();
                                         foreach (var recipient in recipientBCCTrimArray)
