@@ -65,9 +65,9 @@ namespace LannoBex.Tests
         /// Runs act while a timer hands every window that opens meanwhile (modal ones included) to
         /// onDialog once, then closes it; returns those windows' titles.
         /// </summary>
-        private static List<string> WithDialogs(Form main, Action act, Action<Form> onDialog = null)
+        private static List<string> WithDialogs(Action act, Action<Form> onDialog = null)
         {
-            var seen = new List<Form> { main };
+            var seen = Application.OpenForms.Cast<Form>().ToList();
             var titles = new List<string>();
             using (var timer = new Timer { Interval = 100 })
             {
@@ -109,7 +109,7 @@ namespace LannoBex.Tests
             Ctl<TextBox>(frm, "txtSender").Text = "B@example.local";
             Ctl<CheckBox>(frm, "cbSender").Checked = true;
 
-            var errors = WithDialogs(frm, () => Ctl<Button>(frm, "btnSearch").PerformClick());
+            var errors = WithDialogs(() => Ctl<Button>(frm, "btnSearch").PerformClick());
 
             Assert.Empty(errors);
             var row = Assert.Single(Rows(frm));
@@ -126,30 +126,25 @@ namespace LannoBex.Tests
             Ctl<CheckBox>(frm, "cbSubject").Checked = true;
             // The search itself looks on this machine only; the message id window looks everywhere.
             Ctl<CheckBox>(frm, "cbSearchInServer").Checked = false;
-            WithDialogs(frm, () => Ctl<Button>(frm, "btnSearch").PerformClick());
+            WithDialogs(() => Ctl<Button>(frm, "btnSearch").PerformClick());
             var lv = Ctl<ListView>(frm, "lvLogs");
             Assert.Single(lv.Items);
             lv.Items[0].Focused = true;
 
             List<string[]> rows = null;
+            List<string> detailTitles = null;
             string details = null, copied = null;
-            var titles = WithDialogs(frm, () => Call(frm, "lvLogs_DoubleClick"), dlg =>
+            var titles = WithDialogs(() => Call(frm, "lvLogs_DoubleClick"), dlg =>
             {
-                if (dlg is frmMessageIdResults)
-                {
-                    rows = Rows(dlg);
-                    Ctl<ListView>(dlg, "lvLogs").Items[1].Focused = true;
-                    Call(dlg, "tsmCopyServer_Click");
-                    copied = Clipboard.GetText();
-                    Call(dlg, "showDetails");
-                }
-                else
-                {
-                    details = dlg.Controls.OfType<TextBox>().Single().Text;
-                }
+                rows = Rows(dlg);
+                Ctl<ListView>(dlg, "lvLogs").Items[1].Focused = true;
+                Call(dlg, "tsmCopyServer_Click");
+                copied = Clipboard.GetText();
+                detailTitles = WithDialogs(() => Call(dlg, "showDetails"), info => details = info.Controls.OfType<TextBox>().Single().Text);
             });
 
-            Assert.Equal(new[] { "<m2@x.test> - 3 Items found", "Details - <m2@x.test>" }, titles);
+            Assert.Equal(new[] { "<m2@x.test> - 3 Items found" }, titles);
+            Assert.Equal(new[] { "Details - <m2@x.test>" }, detailTitles);
             // Newest first, from this machine and EX02.
             Assert.Equal(new[] { "DELIVER EX02", "RECEIVE EX02", "SEND " + Host }, rows.Select(x => x[6] + " " + x[1]));
             Assert.Equal("EX02", copied);
@@ -160,7 +155,7 @@ namespace LannoBex.Tests
         [Theory]
         [InlineData("ex*", true, "EX02")]
         [InlineData("*01", true, "MBX01")]
-        [InlineData("*X0*", true, "EX02")]
+        [InlineData("*B*", true, "MBX01")]
         [InlineData("mbx01", true, "MBX01")]
         [InlineData("*", true, "EX02,HOST,MBX01")]
         [InlineData("", true, "EX02,HOST,MBX01")]
@@ -176,7 +171,8 @@ namespace LannoBex.Tests
             exh.Dispose();
 
             Assert.True(res.IsOk, res.Message);
-            Assert.Equal(expected.Replace("HOST", Host.ToUpperInvariant()), string.Join(",", res.Data.Select(x => x.ServerHostName.ToUpperInvariant()).Distinct().OrderBy(x => x)));
+            var found = res.Data.Select(x => x.ServerHostName.ToUpperInvariant()).Distinct().OrderBy(x => x);
+            Assert.Equal(expected.Replace("HOST", Host.ToUpperInvariant()).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(x => x), found);
         }
 
         [Fact]
