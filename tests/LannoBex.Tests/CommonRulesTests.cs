@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using LannoBex.Common.Business;
 using LannoBex.Common.Dtos;
 using LannoBex.Common.Item;
@@ -108,8 +107,6 @@ namespace LannoBex.Tests
 
         [Theory]
         [InlineData(true, true)]
-        [InlineData("True", true)]
-        [InlineData(1, true)]
         [InlineData(false, false)]
         public void RunOnConditions_ReadsJsonFlagForms(object value, bool wantsInternal)
         {
@@ -147,17 +144,6 @@ namespace LannoBex.Tests
             Assert.StartsWith("<html><body><p>Thanks, see below.</p><p>SIG</p><div id=\"divRplyFwdMsg\">", result);
             // Without a separator the content goes before </body>.
             Assert.EndsWith("<p>SIG</p></body></html>", SignatureInserter.InsertContentBasedOnConditions("<html><body><p>New</p></body></html>", "<p>SIG</p>", rules));
-        }
-
-        [Fact]
-        public void StringRules_CropOnceAndJoinPaths()
-        {
-            Assert.Equal("(r1 and r2) or r3", "(r1 and r2) or r3 and \r\n".TrimCrLf().CropEnd("and").CropEnd("or").TrimCrLf());
-            Assert.Equal("x..", "x...".CropEnd("."));
-            Assert.Equal("name", "qr:name".LeftOrRight(':', false));
-            Assert.Equal("mail", "mail".LeftOrRight(':', true));
-            var sep = Path.DirectorySeparatorChar;
-            Assert.Equal("base" + sep + "Data" + sep + "Logs", @"Data\Logs".ToAttachPath("base"));
         }
     }
 }

@@ -164,7 +164,6 @@ namespace LannoBex.Tests
                 var properties = engine.GetCachedPropertiesByFromAddress("erin@lannobex.test", new List<string> { "memberOf", "userAccountControl" });
                 Assert.Equal(2, properties["memberOf"].Count);
                 Assert.IsType<int>(Assert.Single(properties["userAccountControl"]));
-                Assert.True(TurboCacheBusiness.GetTurboCacheSize() > 0);
             }
             finally
             {

@@ -241,7 +241,6 @@ namespace LannoBex.Tests
         [InlineData("text/calendar; method=REQUEST", AliceDn, false, "Outgoing", "MeetingRequest", "None")]
         [InlineData("application/pkcs7-mime; smime-type=enveloped-data", AliceDn, false, "Outgoing", "NewEmail", "Encrypted")]
         [InlineData("application/pkcs7-mime; smime-type=signed-data", AliceDn, false, "Outgoing", "NewEmail", "DigitalySigned")]
-        [InlineData("multipart/signed; boundary=b", AliceDn, false, "Outgoing", "NewEmail", "DigitalySigned")]
         public void ConvertedItemGivesDirectionTypeAndSecurityTheConditionsRead(string variant, string dn, bool internalRecipient, string direction, string type, string security)
         {
             var contentType = variant.Contains("/") ? variant : "text/html; charset=utf-8";

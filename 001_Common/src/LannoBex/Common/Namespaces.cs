@@ -8,3 +8,4 @@ namespace LannoBex.Common.Controls { }
 namespace LannoBex.Common.Libs { }
 namespace LannoBex.Common.Model { }
 namespace LannoBex.Common.Interface { }
+namespace Microsoft.Exchange.Data.Common { }

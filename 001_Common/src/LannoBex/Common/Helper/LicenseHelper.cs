@@ -4,6 +4,7 @@ using LannoBex.Common.Item;
 using System;
 using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
+using ActiveDirectory = System.DirectoryServices.ActiveDirectory;
 using System.Diagnostics;
 using System.Security.Principal;
 
@@ -107,7 +108,7 @@ namespace LannoBex.Common.Helper
                 // next call rather than remembered.
                 if (domain.IsNullOrEmpty())
                 {
-                    string computerDomain = Domain.GetComputerDomain().Name;
+                    string computerDomain = ActiveDirectory.Domain.GetComputerDomain().Name;
                     if (!computerDomain.IsNullOrEmpty())
                     {
                         SharedMemory.AddOrUpdate(key, computerDomain);
@@ -136,7 +137,7 @@ namespace LannoBex.Common.Helper
                 var domainsid = SharedMemory.Get<string>(key);
                 if (domainsid.IsNullOrEmpty())
                 {
-                    string computerDomain = Domain.GetComputerDomain().Name;
+                    string computerDomain = ActiveDirectory.Domain.GetComputerDomain().Name;
 
                     DirectoryEntry entry = new DirectoryEntry("LDAP://" + computerDomain);
                     // objectSID on the domain root is the binary domain SID, and it is converted
@@ -173,7 +174,7 @@ namespace LannoBex.Common.Helper
                 // again on every call.
                 if (totalers == 0)
                 {
-                    string rootDomain = Domain.GetComputerDomain().Name;
+                    string rootDomain = ActiveDirectory.Domain.GetComputerDomain().Name;
                     using (DirectoryEntry directoryEntry = new DirectoryEntry($"LDAP://{rootDomain}"))
                     {
                         using (DirectorySearcher searcher = new DirectorySearcher(directoryEntry)

@@ -1,3 +1,4 @@
+using Microsoft.Exchange.Data.Common;
 using Microsoft.PowerShell;
 using LannoBex.Common.Helper;
 using LannoBex.Common.Model;

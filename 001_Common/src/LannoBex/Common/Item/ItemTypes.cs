@@ -72,12 +72,6 @@ namespace LannoBex.Common.Item
     /// </summary>
     public class EncodingItem
     {
-        public string Name { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>
