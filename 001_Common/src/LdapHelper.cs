@@ -289,9 +289,9 @@ public class LdapHelper
                 searcher.ServerTimeLimit = new TimeSpan(0, 0, 7);
                 searcher.ClientTimeout = new TimeSpan(0, 0, 7);
 
-                // The DN goes into the filter unescaped; with base scope the bind to the DN
-                // already picks the object.
-                searcher.Filter = $"(distinguishedName={distinguishedName})";
+                // The DN is escaped for the filter; with base scope the bind to the DN already
+                // picks the object.
+                searcher.Filter = $"(distinguishedName={EscapeLdapFilterValue(distinguishedName)})";
                 searcher.PropertiesToLoad.Clear();
                 searcher.PropertiesToLoad.Add("objectClass");
                 searcher.SearchScope = SearchScope.Base;
@@ -817,7 +817,8 @@ public class LdapHelper
             searcher.PageSize = 1500;
 
             // 分页查询并流式处理
-            foreach (SearchResult result in searcher.FindAll())
+            using (var results = searcher.FindAll())
+            foreach (SearchResult result in results)
             {
                 var dictionary = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
 

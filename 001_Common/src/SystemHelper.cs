@@ -68,11 +68,11 @@ public class SystemHelper : Singleton<SystemHelper>
             }
             else
             {
-                // These StartInfo settings are applied to "process", but Process.Start(file) below
-                // starts a separate process, so workingDir has no effect on it.
+                // The file is started through "process", so it runs in workingDir when one is given.
                 process.StartInfo.UseShellExecute = true;
                 if (!workingDir.IsNullOrEmpty()) process.StartInfo.WorkingDirectory = workingDir;
-                Process.Start(file);
+                process.StartInfo.FileName = file;
+                process.Start();
             }
 
             return (true, string.Empty);
@@ -98,14 +98,15 @@ public class SystemHelper : Singleton<SystemHelper>
             var processStartInfo = new ProcessStartInfo("cmd", "/c " + command);
             processStartInfo.RedirectStandardOutput = true;
             processStartInfo.UseShellExecute = false;
-            // Standard output is redirected but never read; a command that writes more than the
-            // pipe buffer can block, and with waitForExit set that block never ends.
+            // Standard output is redirected; when waiting it is read to the end first, so a command
+            // that writes more than the pipe buffer does not block.
             processStartInfo.CreateNoWindow = !showWindow;
             var process = new Process();
             process.StartInfo = processStartInfo;
             process.Start();
             if (waitForExit)
             {
+                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
             }
 
@@ -212,9 +213,9 @@ public class SystemHelper : Singleton<SystemHelper>
     {
         try
         {
-            // The folder is wrapped in quotes so paths with spaces work; a folder on another drive
-            // still needs "cd /d" to switch.
-            var cmd = $@"cd ""{folder}""";
+            // The folder is wrapped in quotes so paths with spaces work, and "/d" also switches to
+            // a folder on another drive.
+            var cmd = $@"cd /d ""{folder}""";
 
             var processStartInfo = new ProcessStartInfo("cmd", "/k " + cmd);
             var process = new Process();
@@ -258,14 +259,14 @@ public class SystemHelper : Singleton<SystemHelper>
         {
             return false;
         }
-        ManagementObjectSearcher searcher = new ManagementObjectSearcher
+        using ManagementObjectSearcher searcher = new ManagementObjectSearcher
                 ("Select * From Win32_Process Where ParentProcessID=" + pid);
-        ManagementObjectCollection moc = searcher.Get();
+        using ManagementObjectCollection moc = searcher.Get();
         // Children are killed first, depth-first, so none are left orphaned after their parent
         // dies.
         foreach (ManagementObject mo in moc)
         {
-            KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
+            using (mo) KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
         }
         try
         {
@@ -273,6 +274,13 @@ public class SystemHelper : Singleton<SystemHelper>
             proc.Kill();
         }
         catch (ArgumentException)
+        {
+        }
+        // The process has exited meanwhile, or it may not be ended; the rest go on.
+        catch (InvalidOperationException)
+        {
+        }
+        catch (System.ComponentModel.Win32Exception)
         {
         }
         return true;

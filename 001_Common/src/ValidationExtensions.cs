@@ -71,7 +71,8 @@ public static class ValidationExtensions
         const string HTTPS = "https";
         const string HTTP = "http";
         var ci = System.Globalization.CultureInfo.InvariantCulture.CompareInfo;
-        if (!ci.IsPrefix(url.ToLowerEng(), HTTPS))
+        // "https" also starts with "http", so a scheme is added only when neither is there.
+        if (!ci.IsPrefix(url.ToLowerEng(), HTTPS) && !ci.IsPrefix(url.ToLowerEng(), HTTP))
             url = $@"{HTTPS}://{url}";
         else if (!ci.IsPrefix(url.ToLowerEng(), HTTP))
             url = $@"{HTTP}://{url}";

@@ -12,9 +12,10 @@ namespace System.Management.Automation
     /// <summary>
     /// A pipeline of commands with its own runspace (imported commands, error stream).
     /// </summary>
-    public class PowerShell
+    public class PowerShell : IDisposable
     {
         readonly ExchangeServer runspace = new ExchangeServer();
+        bool disposed;
 
         /// <summary>
         /// The pipeline that AddCommand and AddParameter build.
@@ -63,6 +64,10 @@ namespace System.Management.Automation
         /// </summary>
         public Collection<PSObject> Invoke()
         {
+            if (disposed)
+            {
+                throw new ObjectDisposedException(nameof(PowerShell));
+            }
             return new Collection<PSObject>(runspace.Invoke(Commands.Items, Streams.Error));
         }
 
@@ -72,6 +77,14 @@ namespace System.Management.Automation
         public Collection<T> Invoke<T>()
         {
             return new Collection<T>(Invoke().Select(x => x.BaseObject == null ? default(T) : (T)Convert.ChangeType(x.BaseObject, typeof(T))).ToList());
+        }
+
+        /// <summary>
+        /// Ends the instance: a later Invoke throws ObjectDisposedException.
+        /// </summary>
+        public void Dispose()
+        {
+            disposed = true;
         }
     }
 
@@ -100,6 +113,14 @@ namespace System.Management.Automation
         /// Non-terminating errors.
         /// </summary>
         public PSDataCollection<ErrorRecord> Error { get; } = new PSDataCollection<ErrorRecord>();
+
+        /// <summary>
+        /// Removes the records of every stream.
+        /// </summary>
+        public void ClearStreams()
+        {
+            Error.Clear();
+        }
     }
 
     /// <summary>
@@ -120,6 +141,14 @@ namespace System.Management.Automation
         internal void Add(T item)
         {
             items.Add(item);
+        }
+
+        /// <summary>
+        /// Removes every record.
+        /// </summary>
+        public void Clear()
+        {
+            items.Clear();
         }
 
         /// <summary>

@@ -1,4 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using LannoBex.Common.Business;
 using LannoBex.Common.Dtos;
 using LannoBex.Common.Item;
@@ -9,7 +14,8 @@ namespace LannoBex.Tests
 {
     /// <summary>
     /// The rules the shared library decides with: ConditionEngineBusiness on a converted message,
-    /// SignatureInserter on an HTML reply, and the string rules the engine rests on.
+    /// SignatureInserter on an HTML reply, the string rules the engine rests on and the library's
+    /// process helpers.
     /// </summary>
     public class CommonRulesTests
     {
@@ -27,7 +33,7 @@ namespace LannoBex.Tests
             return tci;
         }
 
-        private static RuleCondition Condition(System.Guid field, System.Guid op, object value, string group = "", bool or = false, bool enabled = true)
+        private static RuleCondition Condition(Guid field, Guid op, object value, string group = "", bool or = false, bool enabled = true)
         {
             return new RuleCondition
             {
@@ -144,6 +150,79 @@ namespace LannoBex.Tests
             Assert.StartsWith("<html><body><p>Thanks, see below.</p><p>SIG</p><div id=\"divRplyFwdMsg\">", result);
             // Without a separator the content goes before </body>.
             Assert.EndsWith("<p>SIG</p></body></html>", SignatureInserter.InsertContentBasedOnConditions("<html><body><p>New</p></body></html>", "<p>SIG</p>", rules));
+            // An After rule moved one block back lands before the block tag it matched, not inside a tag.
+            var after = new[] { new SeparatorRule { Pattern = "<hr>", Insert = InsertSide.After, BlocksBefore = 1 } };
+            Assert.Equal("<html><body><p>New</p><p>SIG</p><hr><p>Old</p></body></html>",
+                SignatureInserter.InsertContentBasedOnConditions("<html><body><p>New</p><hr><p>Old</p></body></html>", "<p>SIG</p>", after));
+        }
+
+        [Fact]
+        public void RunOnConditions_HeaderNamePatternMatchesTheStandardHeader()
+        {
+            var tci = Message();
+            tci.Headers.Add(new TransportHeaderItem { Name = "List-Unsubscribe-Post", Value = "List-Unsubscribe=One-Click" });
+            var name = new MessageHeaderNameDto { Condition = new ConditionItem(ConditionHelper.EqualsGuid, 1, "Equals"), Pattern = new ConditionItem(ConditionHelper.ListUnsubscribePostsGuid, 1, "") };
+            var condition = Condition(ConditionHelper.FieldMessageHeaderGuid, ConditionHelper.MatchesNameGuid, name);
+            Assert.True(new ConditionEngineBusiness().RunOnConditions(new List<RuleCondition> { condition }, tci).Data);
+        }
+
+        [Fact]
+        public void Clone_KeepsValuesAndCopiesOptions()
+        {
+            // A cloned condition still compares with its value.
+            Assert.True(Run(Rule((RuleCondition)SubjectIs("Quarterly report").Clone())));
+
+            var function = (FunctionCondition)new FunctionCondition { OrderNum = 2, AliasName = "Tag", Value = "[X] " }.Clone();
+            Assert.Equal((2, "Tag", (object)"[X] "), (function.OrderNum, function.AliasName, function.Value));
+
+            // Editing the copy's time range and encoding leaves the original rule alone.
+            var rule = new RuleModel(1);
+            var copy = (RuleModel)rule.Clone();
+            copy.Options.TimeRange.EndDate = DateTime.MinValue;
+            copy.Options.Encoding.HeaderContentTypeEncoding = "iso-8859-9";
+            Assert.NotEqual(DateTime.MinValue, rule.Options.TimeRange.EndDate);
+            Assert.Equal("utf-8", rule.Options.Encoding.HeaderContentTypeEncoding);
+        }
+
+        [Fact]
+        public void IsValidUrl_ChecksTheAddressAsGiven()
+        {
+            Assert.True("http://[::1]:8080/".IsValidUrl());
+            Assert.False("http://example.com:abc".IsValidUrl());
+        }
+
+        [Fact]
+        public void SystemHelper_RunsInTheWorkingFolder_AndWaitsOutALongOutput()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "lannobex-run-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var path = Environment.GetEnvironmentVariable("PATH");
+            try
+            {
+                var script = Path.Combine(dir, "where.sh");
+                File.WriteAllText(script, $"#!/bin/sh\npwd > \"{dir}/pwd.tmp\"\nmv \"{dir}/pwd.tmp\" \"{dir}/pwd.txt\"\n");
+                // "cmd" here runs its "/c" command line with sh.
+                File.WriteAllText(Path.Combine(dir, "cmd"), "#!/bin/sh\nshift\nexec sh -c \"$*\"\n");
+                Process.Start("chmod", "+x \"" + script + "\" \"" + Path.Combine(dir, "cmd") + "\"").WaitForExit();
+
+                Assert.True(SystemHelper.Instance.Run(script, dir).IsOk);
+                var watch = Stopwatch.StartNew();
+                while (!File.Exists(Path.Combine(dir, "pwd.txt")) && watch.Elapsed.TotalSeconds < 10)
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.Equal(dir, File.ReadAllText(Path.Combine(dir, "pwd.txt")).Trim());
+
+                Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+                var run = Task.Run(() => SystemHelper.Instance.RunDOScmd("head -c 200000 /dev/zero", false, true));
+                Assert.True(run.Wait(TimeSpan.FromSeconds(20)));
+                Assert.True(run.Result.IsOk);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(dir, true);
+            }
         }
     }
 }

@@ -62,7 +62,7 @@ namespace LannoBex.Tests
 
     /// <summary>
     /// 003's four jobs through frmMain against the seeded directory (alice: JPEG photo, bob: PNG photo, carol: none,
-    /// dave: disabled; bob and carol in Sales, Sales in All Staff), then the directory rules the rule engine rests on.
+    /// dave: disabled; eve: no mailbox, parentheses in her name; bob and carol in Sales, Sales in All Staff), then the directory rules the rule engine rests on.
     /// </summary>
     public class DirectoryTests : IClassFixture<DirectoryFixture>
     {
@@ -224,6 +224,9 @@ namespace LannoBex.Tests
             Assert.Equal(new Guid("11111111-1111-1111-1111-111111111111"), alice.ObjectGUID);
 
             Assert.Equal(Guid.Empty, LdapHelper.GetSingleUser("nobody@lannobex.test").ObjectGUID);
+            // A name with parentheses is a user too; a group is not.
+            Assert.True(LdapHelper.IsADUserByDistinguishedName("cn=Eve (Temp),ou=Users,dc=lannobex,dc=test"));
+            Assert.False(LdapHelper.IsADUserByDistinguishedName(SalesDn));
 
             var bob = LdapHelper.GetPropertiesByFromAddress("bob@lannobex.test", new List<string> { "department", "memberOf" });
             Assert.Equal(new object[] { "Sales" }, bob["department"]);

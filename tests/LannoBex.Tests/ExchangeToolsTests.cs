@@ -170,16 +170,19 @@ namespace LannoBex.Tests
         [Fact]
         public void Mailbox_UnknownOrWithoutPhoto_Fails()
         {
-            var unknown = Connect().GetMailBox("nobody");
+            var exh = Connect();
+            var unknown = exh.GetMailBox("nobody");
             Assert.False(unknown.IsOk);
             Assert.Contains("couldn't be found", Errors(unknown));
 
-            var exh = Connect();
+            // The earlier call's errors do not fail the next ones on the same helper.
             Assert.False(exh.GetMailBox("bwhite").Data.Single().HasPicture);
             var photo = exh.GetUserPhoto("bwhite");
             Assert.False(photo.IsOk);
             Assert.Null(photo.Data);
-            Assert.Equal(Photo, exh.GetUserPhoto("jdoe").Data.PictureData);
+            var jdoe = exh.GetUserPhoto("jdoe");
+            Assert.True(jdoe.IsOk);
+            Assert.Equal(Photo, jdoe.Data.PictureData);
         }
 
         [Fact]

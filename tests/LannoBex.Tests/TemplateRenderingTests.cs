@@ -133,6 +133,26 @@ namespace LannoBex.Tests
         }
 
         [Fact]
+        public void QRCode_IsDrawnAtTheRequestedSize()
+        {
+            var card = new Dictionary<string, string> { { "FN", "Alice Jpeg" } };
+            using (var small = System.Drawing.Image.FromStream(new MemoryStream(Convert.FromBase64String(new QRCodeHelper().GenerateQRCode2(AliceDn, card, 100)))))
+            using (var large = System.Drawing.Image.FromStream(new MemoryStream(Convert.FromBase64String(new QRCodeHelper().GenerateQRCode2(AliceDn, card, 400)))))
+            {
+                Assert.InRange(small.Width, 50, 100);
+                Assert.InRange(large.Width, 300, 400);
+            }
+        }
+
+        [Fact]
+        public void TemplateAttributes_ConditionalFieldWithoutParameterList()
+        {
+            // The Office field's second rule names the Mobile parameter; with no parameter list
+            // only the attribute the rules test is asked for.
+            Assert.Equal(new[] { "department" }, new TemplateHelper().GetTemplateAttributes("{cf:Office}", null, ConditionalFieldsBusiness.GetCachedParameters(), null));
+        }
+
+        [Fact]
         public void RenderTemplate_MissingAttributeGivesDefault_UnmatchedConditionalFieldGivesFinalElse()
         {
             LoadTurboCache();

@@ -1109,16 +1109,15 @@ namespace LannoBex.Common.Business
                                     bool logicResult = false;
                                     try
                                     {
-                                        if (string.IsNullOrEmpty(cond_subjectRegexPattern?.Value))
-                                            return false;
-
-                                        if (string.IsNullOrEmpty(tci?.Subject))
-                                            return false;
-
-                                        // Invalid patterns and match timeouts fall into the
-                                        // catches below and count as no match.
-                                        var regex = LannoBex.Common.Extensions.SafeRegex.Get(cond_subjectRegexPattern.Value);
-                                        logicResult = regex.IsMatch(tci.Subject);
+                                        // An empty pattern or subject counts as no match and is
+                                        // recorded like any other condition.
+                                        if (!string.IsNullOrEmpty(cond_subjectRegexPattern?.Value) && !string.IsNullOrEmpty(tci?.Subject))
+                                        {
+                                            // Invalid patterns and match timeouts fall into the
+                                            // catches below and count as no match.
+                                            var regex = LannoBex.Common.Extensions.SafeRegex.Get(cond_subjectRegexPattern.Value);
+                                            logicResult = regex.IsMatch(tci.Subject);
+                                        }
                                     }
                                     catch (ArgumentException)
                                     {
@@ -2034,7 +2033,7 @@ namespace LannoBex.Common.Business
                 if (missingProperties.Count > 0)
                 {
                     var additionalProperties = LdapHelper.GetPropertiesByFromAddress(fromAddress, missingProperties);
-                    if (additionalProperties.Count > 0)
+                    if (additionalProperties != null && additionalProperties.Count > 0)
                     {
                         foreach (var prop in additionalProperties)
                         {

@@ -173,6 +173,7 @@ namespace LannoBex.Common.Business
                 all.AddRange(GetMessageDirectionConditionList());
 
                 all.AddRange(GetMessageHeaderOperatorConditionList());
+                all.AddRange(GetMessageHeaderConditionList());
                 all.AddRange(GetMessageHeaderPatternConditionList());
                 all.AddRange(GetMessageTypeConditionList());
                 all.AddRange(GetAttachmentsConditionList());
@@ -499,9 +500,7 @@ namespace LannoBex.Common.Business
         }
 
         /// <summary>
-        /// These operators are not added to AllGuids through this method. They still resolve in
-        /// GetText because the subject list already adds Equals, and the catalogue only gets the
-        /// other operators' texts if they appear in a list that GetText includes.
+        /// The header name and value operators; GetText adds them to AllGuids.
         /// </summary>
         public static List<ConditionItem> GetMessageHeaderConditionList()
         {
@@ -516,7 +515,7 @@ namespace LannoBex.Common.Business
         }
 
         /// <summary>
-        /// Order 11 is not used between List-Unsubscribe and List-Unsubscribe-Posts. The display
+        /// Order 11 is not used between List-Unsubscribe and List-Unsubscribe-Post. The display
         /// text is the literal header name, so it has to match the header as it appears in a
         /// message.
         /// </summary>
@@ -535,7 +534,7 @@ namespace LannoBex.Common.Business
                 new ConditionItem(ImportanceGuid, 8, "Importance", true),
                 new ConditionItem(InReplyToGuid, 9, "In-Reply-To", true),
                 new ConditionItem(ListUnsubscribeGuid, 10, "List-Unsubscribe", true),
-                new ConditionItem(ListUnsubscribePostsGuid, 12, "List-Unsubscribe-Posts", true),
+                new ConditionItem(ListUnsubscribePostsGuid, 12, "List-Unsubscribe-Post", true),
                 new ConditionItem(MessageIDGuid, 13, "Message-ID", true),
                 new ConditionItem(PriorityGuid, 14, "Priority", true),
                 new ConditionItem(ReceivedGuid, 15, "Received", true),

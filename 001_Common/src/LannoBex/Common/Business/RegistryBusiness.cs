@@ -24,12 +24,10 @@ namespace LannoBex.Common.Business
 
                 // Registry64 is forced so a 32-bit process still sees the same key as 64-bit
                 // processes instead of the redirected one.
-                var reg = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-                var rk = reg.OpenSubKey(basepath, true);
-                // CreateSubKey opens the key writable, or creates it when absent, and replaces the
-                // key returned by OpenSubKey. Reading therefore needs write access to HKLM, and
-                // without it the catch returns defaults.
-                rk = reg.CreateSubKey(basepath);
+                using var reg = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+                // The key is opened for reading only; CreateSubKey runs only when it is absent, and
+                // without write access to HKLM the catch then returns defaults.
+                using var rk = reg.OpenSubKey(basepath, false) ?? reg.CreateSubKey(basepath);
 
                 object tryParseValue = rk.GetValue("InheritFromMaster");
                 if (tryParseValue != null)
@@ -238,11 +236,10 @@ namespace LannoBex.Common.Business
             {
                 string basepath = Singleton<RegistryHelper>.Instance.BasePath ?? "";
 
-                var reg = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-                var rk = reg.OpenSubKey(basepath, true);
+                using var reg = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
                 // As in GetRegistrySettings, the key is created when absent, and writing needs
                 // administrative rights to HKLM.
-                rk = reg.CreateSubKey(basepath);
+                using var rk = reg.OpenSubKey(basepath, true) ?? reg.CreateSubKey(basepath);
                 // Int properties are stored as DWORD values, which matches the int casts in
                 // GetRegistrySettings.
                 rk.SetValue("InheritFromMaster", settings.InheritFromMaster);

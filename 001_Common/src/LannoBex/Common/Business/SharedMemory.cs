@@ -100,9 +100,8 @@ namespace LannoBex.Common.Business
 
             AppSettings = RegistryBusiness.GetRegistrySettings();
             NonMimeCharset = GetNonMimeCharSetFromRegistry();
-            // IsEventLogs and EventLogSize are not reread here, so they keep the values from the
-            // static constructor.
             IsPerformance = GetIsPerformanceFromRegistry();
+            IsEventLogs = GetEventLogsFromRegistry();
             LogSizeInMB = GetLogSizeInMBFromRegistry();
             VerboseLogEnabled = GetVerboseLogEnabledFromRegistry();
             MaxMessageCountInVerboseMod = GetMaxMessageCountInVerboseModFromRegistry();
@@ -121,6 +120,7 @@ namespace LannoBex.Common.Business
             QRMinPpm = GetQRMinPpmFromRegistry();
             QRQuietZoneModules = GetQRQuietZoneModulesFromRegistry();
             QRMaxBytes = GetQRMaxBytesFromRegistry();
+            EventLogSize = GetEventLogSizeFromRegistry();
             CheckHeaderKeyName = GetCacheCheckHeaderKeyNameFromRegistry();
 
             CheckHeaderKeyNameEnabled = GetCacheCheckHeaderKeyNameEnabledFromRegistry();

@@ -64,14 +64,14 @@ namespace LannoBex.Common.Business
             if (bestIndex == null)
                 return FallbackInsert(html, contentToInsert);
 
-            // tự động dời BlocksBefore khối phía trước nếu cần
-            int targetIndex = MoveBlocksBefore(html, bestIndex.Value, chosen?.BlocksBefore ?? 0);
-
-            // BlocksBefore is applied first and the match length is added after, so an After
-            // insert with BlocksBefore lands that many characters past the block start rather than
-            // after the match.
+            // An After insert starts past the match; BlocksBefore then moves that spot back to the
+            // start of the N-th block tag before it.
+            int targetIndex = bestIndex.Value;
             if ((chosen?.Insert ?? InsertSide.Before) == InsertSide.After)
                 targetIndex += bestLen;
+
+            // tự động dời BlocksBefore khối phía trước nếu cần
+            targetIndex = MoveBlocksBefore(html, targetIndex, chosen?.BlocksBefore ?? 0);
 
             return html.Insert(targetIndex, contentToInsert ?? string.Empty);
         }

@@ -212,7 +212,7 @@ namespace LannoBex.Common.Helper
                 dic[item.Key + item.KeySuffix] = item.Input;
             }
 
-            return Convert.FromBase64String(new QRCodeHelper().GenerateQRCode2(context.DistinguishedName, dic));
+            return Convert.FromBase64String(new QRCodeHelper().GenerateQRCode2(context.DistinguishedName, dic, SharedMemory.QRDefaultSize));
         }
 
         private byte[] ReadFileSystemImage(string distinguishedName, string name)

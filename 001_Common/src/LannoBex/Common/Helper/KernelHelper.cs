@@ -49,7 +49,7 @@ namespace LannoBex.Common.Helper
 
         [DllImport("User32.dll")]
         public static extern bool LockWorkStation();
-        [DllImport("User32.dll")]
+        [DllImport("User32.dll", SetLastError = true)]
         private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
         [DllImport("Kernel32.dll")]
         private static extern uint GetLastError();
@@ -114,7 +114,7 @@ namespace LannoBex.Common.Helper
             lastInPut.cbSize = (uint)Marshal.SizeOf(lastInPut);
             // Throws with the native error code when the call fails.
             if (!GetLastInputInfo(ref lastInPut))
-                throw new System.Exception(GetLastError().ToString());
+                throw new System.Exception(Marshal.GetLastWin32Error().ToString());
             else
                 return lastInPut.dwTime;
         }

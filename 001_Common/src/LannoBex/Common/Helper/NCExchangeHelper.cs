@@ -48,8 +48,8 @@ namespace LannoBex.Common.Helper
             this.ImportedCommands = new List<string>();
         }
         /// <summary>
-        /// Removes the held session, if any. Any failure is swallowed so that disposing never
-        /// throws. The PowerShell instance itself is not disposed here.
+        /// Removes the held session, if any, then disposes the PowerShell instance. Any failure is
+        /// swallowed so that disposing never throws.
         /// </summary>
         public void Dispose()
         {
@@ -59,6 +59,7 @@ namespace LannoBex.Common.Helper
                 {
                     RemoveSession(session);
                 }
+                powerShellInstance.Dispose();
             }
             catch
             {
@@ -78,8 +79,8 @@ namespace LannoBex.Common.Helper
             string dnsSuffix = IPGlobalProperties.GetIPGlobalProperties().DomainName;
             string hostName = Dns.GetHostName();
             // The dot is prefixed so the suffix check matches a whole domain label, not just any
-            // trailing text.
-            dnsSuffix = "." + dnsSuffix;
+            // trailing text; without a domain nothing is appended.
+            if (!dnsSuffix.IsNullOrEmpty()) dnsSuffix = "." + dnsSuffix;
             if (!hostName.EndsWith(dnsSuffix))
             { // if hostname does not already include domain name
                 hostName += dnsSuffix;   // add it   
@@ -258,6 +259,7 @@ namespace LannoBex.Common.Helper
                 this.ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Get-PowerShellVirtualDirectory");
                 // ADPropertiesOnly reads the directory configuration only, without querying each
                 // server.
@@ -306,6 +308,7 @@ namespace LannoBex.Common.Helper
                 this.ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Get-ExchangeServer");
                 powerShellInstance.AddParameter("Identity", computerName);
                 powerShellInstance.AddParameter("ErrorAction", "Stop");
@@ -427,6 +430,7 @@ namespace LannoBex.Common.Helper
                 this.ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Install-TransportAgent");
                 // Confirm false suppresses the interactive prompt, which a hosted pipeline cannot
                 // answer.
@@ -484,6 +488,7 @@ namespace LannoBex.Common.Helper
                 this.ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Set-TransportAgent");
                 powerShellInstance.AddParameter("Confirm", false);
                 powerShellInstance.AddParameter("Identity", agentName);
@@ -533,6 +538,7 @@ namespace LannoBex.Common.Helper
                 this.ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Uninstall-TransportAgent");
                 powerShellInstance.AddParameter("Confirm", false);
                 powerShellInstance.AddParameter("Identity", agentName);
@@ -573,6 +579,7 @@ namespace LannoBex.Common.Helper
                 this.ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Enable-TransportAgent");
                 powerShellInstance.AddParameter("Confirm", false);
                 powerShellInstance.AddParameter("Identity", agentName);
@@ -612,6 +619,7 @@ namespace LannoBex.Common.Helper
                 this.ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Disable-TransportAgent");
                 powerShellInstance.AddParameter("Confirm", false);
                 powerShellInstance.AddParameter("Identity", agentName);
@@ -649,6 +657,7 @@ namespace LannoBex.Common.Helper
             try
             {
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Invoke-Command");
                 powerShellInstance.AddParameter("ComputerName", computerName);
                 powerShellInstance.AddParameter("ScriptBlock", ScriptBlock.Create("Restart-Service MsExchangeTransport"));
@@ -693,6 +702,7 @@ namespace LannoBex.Common.Helper
                 ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Get-Mailbox")
                     .AddParameter("RecipientTypeDetails", "UserMailbox")
                     .AddParameter("ResultSize", "Unlimited");
@@ -742,6 +752,7 @@ namespace LannoBex.Common.Helper
                 ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Get-UserPhoto");
                 powerShellInstance.AddParameter("Identity", samAccountName);
                 powerShellInstance.AddParameter("ErrorAction", "SilentlyContinue");
@@ -853,6 +864,7 @@ namespace LannoBex.Common.Helper
                 foreach (var server in searchInServer)
                 {
                     powerShellInstance.Commands.Clear();
+                    powerShellInstance.Streams.ClearStreams();
                     powerShellInstance.AddCommand("Get-MessageTrackingLog");
                     powerShellInstance.AddParameter("Server", server);
                     if (filter.cbEventId)
@@ -995,6 +1007,7 @@ namespace LannoBex.Common.Helper
                 foreach (var server in searchInServer)
                 {
                     powerShellInstance.Commands.Clear();
+                    powerShellInstance.Streams.ClearStreams();
                     powerShellInstance.AddCommand("Get-MessageTrackingLog");
                     powerShellInstance.AddParameter("Server", server);
                     if (!filter.MessageId.IsNullOrEmpty())
@@ -1050,6 +1063,7 @@ namespace LannoBex.Common.Helper
                 ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Get-TransportConfig");
                 powerShellInstance.AddParameter("ErrorAction", "Stop");
                 var psRes = powerShellInstance.Invoke();
@@ -1088,6 +1102,7 @@ namespace LannoBex.Common.Helper
                 ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
                 powerShellInstance.AddCommand("Get-TransportService");
                 powerShellInstance.AddParameter("ErrorAction", "Stop");
                 var psRes = powerShellInstance.Invoke();
@@ -1153,6 +1168,7 @@ namespace LannoBex.Common.Helper
                 ImportSessionCommands(commands);
 
                 powerShellInstance.Commands.Clear();
+                powerShellInstance.Streams.ClearStreams();
 
                 powerShellInstance.AddCommand("Get-MessageTrackingLog");
                 // Start and End are taken from two separate DateTime.Now reads, so the window is

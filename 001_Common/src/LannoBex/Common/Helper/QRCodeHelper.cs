@@ -95,15 +95,13 @@ namespace LannoBex.Common.Helper
 
                         // —— cache guard: pakai vcardText yang sudah “resolved”
                         // (agar key unik berdasarkan isi akhir)
-                        var srcForHash = vcardText.Length <= 256 ? vcardText : vcardText.Substring(0, 256); // lindungi dari jumbo text
-                        // Only the first 256 characters of the card feed the key, so two cards
-                        // that differ after that share a cached image.
+                        var srcForHash = vcardText.ToHash(string.Empty); // lindungi dari jumbo text
                         var cacheKey = $"qr|{distinguishedName}|{sizePx}|{ecc}|{srcForHash}";
             var cached = SharedMemory.Get<SharedStringValueDto>(cacheKey);
                         if (cached != null && !string.IsNullOrEmpty(cached.Data))
                             return cached.Data;
 
-                        var wantPx = SharedMemory.QRDefaultSize;
+                        var wantPx = sizePx;
                         var maxBytes = SharedMemory.QRMaxBytes;
                         var minPpm = SharedMemory.QRMinPpm;       // dot-per-module minimum
                         var quiet = SharedMemory.QRQuietZoneModules; // zona tenang

@@ -33,7 +33,7 @@ namespace LannoBex.Common.Helper
         /// </summary>
         public bool IsServiceRunning(string serviceName)
         {
-            var service = ServiceHelper.Instance.GetServiceByName(serviceName);
+            using var service = ServiceHelper.Instance.GetServiceByName(serviceName);
 
             if (service == null) return false;
 

@@ -68,13 +68,12 @@ namespace LannoBex.Common.Helper
                                     }
                                 }
 
-                                // The start check trims but the end check does not, so trailing
-                                // space after the closing brace skips the value; parameters is not
-                                // null-checked here.
-                                if (findConditionalFieldCF.ThenValue.Trim().StartsWith("{") && findConditionalFieldCF.ThenValue.EndsWith("}"))
+                                // Space around the braces is ignored; a null parameter list finds
+                                // nothing.
+                                if (findConditionalFieldCF.ThenValue.Trim().StartsWith("{") && findConditionalFieldCF.ThenValue.Trim().EndsWith("}"))
                                 {
-                                    var thenValue = findConditionalFieldCF.ThenValue.CropStart("{").CropEnd("}").ToTrim();
-                                    var findParameters = parameters.FirstOrDefault(x => x.Name.ToLowerEng() == thenValue.ToLowerEng());
+                                    var thenValue = findConditionalFieldCF.ThenValue.Trim().CropStart("{").CropEnd("}").ToTrim();
+                                    var findParameters = parameters?.FirstOrDefault(x => x.Name.ToLowerEng() == thenValue.ToLowerEng());
 
                                     if (findParameters != null)
                                     {

@@ -22,9 +22,8 @@ namespace LannoBex.Common.Helper
                 Control octrl = obj.Parent;
                 // Walks up to the topmost ancestor, usually the form.
                 while (octrl?.Parent != null) { octrl = octrl.Parent; }
-                // A control with no parent drags the first control passed, so ctrl must not be
-                // empty.
-                if (octrl == null) { octrl = ctrl[0]; }
+                // A control with no parent, such as the form, drags itself.
+                if (octrl == null) { octrl = obj; }
                 obj.MouseMove += (object ss, MouseEventArgs ee) =>
                 {
                     if (ee.Button == MouseButtons.Left)
@@ -82,6 +81,8 @@ namespace LannoBex.Common.Helper
 
             DialogResult result = inputBox.ShowDialog();
             input = textBox.Text;
+            inputBox.Dispose();
+            inputBox.Font.Dispose();
             return result;
         }
 
@@ -131,6 +132,8 @@ namespace LannoBex.Common.Helper
 
             DialogResult result = inputBox.ShowDialog();
             input = textBox.Text;
+            inputBox.Dispose();
+            inputBox.Font.Dispose();
             return result;
         }
 
@@ -172,6 +175,7 @@ namespace LannoBex.Common.Helper
                 }
                 // The caret is a solid cyan block one pixel larger than a character cell.
                 KernelHelper.CreateCaret(ctrl.Handle, (int)bitmap.GetHbitmap(), width + 1, height + 1);
+                bitmap.Dispose();
                 KernelHelper.ShowCaret(ctrl.Handle);
             }
         }

@@ -51,11 +51,13 @@ namespace LannoBex.Common.Models
         /// <returns></returns>
         public object Clone()
         {
-            // The clone keeps only RowGuid, FieldType and OperatorType; OrderNum, AliasName and
-            // Value are left at their defaults.
+            // Value is copied as the same object.
             return new FunctionCondition
             {
                 RowGuid = RowGuid,
+                OrderNum = OrderNum,
+                AliasName = AliasName,
+                Value = Value,
                 FieldType = FieldType,
                 OperatorType = OperatorType,
             };

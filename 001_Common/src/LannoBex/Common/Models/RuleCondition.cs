@@ -59,14 +59,14 @@ namespace LannoBex.Common.Models
         /// <returns></returns>
         public object Clone()
         {
-            // Value is not copied, so the clone's Value is null; RowGuid is kept the same as the
-            // source.
+            // Value is copied as the same object; RowGuid is kept the same as the source.
             return new RuleCondition
             {
                 RowGuid = RowGuid,
                 Group = Group,
                 FieldType = FieldType,
                 OperatorType = OperatorType,
+                Value = Value,
                 AndOrType = AndOrType,
                 IsEnabled = IsEnabled,
             };

@@ -119,14 +119,13 @@ namespace LannoBex.Common.Models
         /// <returns></returns>
         public object Clone()
         {
-            // TimeRange and Encoding are shared with the source object, not cloned.
             return new RuleOptions
             {
                 IsAppliedType = IsAppliedType,
                 IsNotAppliedType = IsNotAppliedType,
                 IsTimeRangeType = IsTimeRangeType,
-                TimeRange = TimeRange,
-                Encoding = Encoding,
+                TimeRange = (RuleTimeRange)TimeRange?.Clone(),
+                Encoding = (EncodingOptions)Encoding?.Clone(),
             };
         }
     }
