@@ -89,6 +89,13 @@ namespace LannoBex.Tests
             Assert.True(absent == null || !body.Contains(absent), body);
         }
 
+        [Fact]
+        public void SubmitSecondBodyFunctionStartsFromTheFirstOnesResult()
+        {
+            Rules(Rule(null, Function("1b3bdec8-ad5d-4ede-99a0-7b96e9f0a1b3", Json("<p>TOP</p>")), Function("6cd2dd80-bd88-4430-b68d-920cd66da0c5", Json("<p>END</p>"))));
+            Assert.Matches(new Regex("^<p>TOP</p><html>.*NEW.*<p>END</p>\\s*$", RegexOptions.Singleline), Body(Run(Eml(Html))));
+        }
+
         [Theory]
         [InlineData("boss@lannobex.test", "boss@lannobex.test")]
         [InlineData("not an address", "alice@lannobex.test")]
@@ -125,6 +132,16 @@ namespace LannoBex.Tests
             Assert.Equal("dave@lannobex.test", Header(mailItem, "Bcc"));
         }
 
+        [Theory]
+        [InlineData("7aec8561-6004-4a32-bbd2-a44f9b926e31", "Cc")]
+        [InlineData("01424506-2c6e-4ffa-9d1b-b19ca911ef2b", "Bcc")]
+        public void SubmitCcAndBccRemoveAlsoDropTheEnvelopeRecipient(string operatorGuid, string header)
+        {
+            Rules(Rule(null, Function(operatorGuid, Json("Bob@lannobex.test"))));
+            var mailItem = Run(Eml(Html, headers: header + ": bob@lannobex.test, eve@lannobex.test\r\n"), AliceDn, "partner@example.org", "bob@lannobex.test", "eve@lannobex.test");
+            Assert.Equal(new[] { "partner@example.org", "eve@lannobex.test" }, mailItem.Recipients.Select(x => x.Address.ToString()));
+        }
+
         [Fact]
         public void SubmitPixelTrackingInsertsSignedPixelBeforeBodyEnd()
         {
@@ -140,6 +157,16 @@ namespace LannoBex.Tests
             Assert.Equal("<m1@lannobex.test>", query["mid"]);
             var signed = query["to"] + query["tg"] + query["da"] + query["s"] + query["mid"] + query["pg"];
             Assert.Equal(signed.ToHMACHash(GuidConstants.ProductGuid.ToString()), query["h"]);
+        }
+
+        [Fact]
+        public void SubmitPixelTrackingLeavesBlindCopiesOutOfTheUrl()
+        {
+            SetRegistry("PixelTrackingUrl", "https://track.example/p.gif");
+            SetRegistry("PixelTrackingTenantGuid", "tenant-1");
+            Rules(Rule(null, Function("96a0f60d-f349-424a-ba8e-0e6990be3a4d", "{\"Key\":\"tpl-1\",\"Value\":\"\"}")));
+            var body = Body(Run(Eml(Html, headers: "Bcc: Carol <carol@lannobex.test>\r\n"), AliceDn, "partner@example.org", "carol@lannobex.test"));
+            Assert.Equal("partner@example.org", Uri.UnescapeDataString(Regex.Match(WebUtility.HtmlDecode(body), "\\?to=([^&]*)&").Groups[1].Value));
         }
 
         [Fact]
@@ -290,6 +317,38 @@ namespace LannoBex.Tests
             Assert.True(at >= 0, result);
             Assert.Equal(expectedRank, (at > result.IndexOf("NEW", StringComparison.Ordinal) ? 1 : 0) + (at > result.IndexOf("QUOTE", StringComparison.Ordinal) ? 1 : 0));
             Assert.Contains(contentType.Contains("rtf") ? "{\\rtf1" : "free version", result.Substring(at - 200 < 0 ? 0 : at - 200));
+        }
+
+        [Fact]
+        public void CategorizedSeparatorInsertThatFailsLeavesTheHtmlBody()
+        {
+            Write(PathConstants.NCDivHtmlJson, "※(\r\n");
+            Rules(Rule(null, Template(ActionTypeEnum.Disclaimer, Separator, "<p>DISCLAIMERTEXT</p>")));
+            var body = Body(Run(Eml(Html)));
+            Assert.Contains("NEW", body);
+            Assert.Contains("QUOTE", body);
+        }
+
+        [Theory]
+        [InlineData(Prepend)]
+        [InlineData(Append)]
+        public void CategorizedRtfInsertKeepsOneDocument(string behaviour)
+        {
+            Rules(Rule(null, Template(ActionTypeEnum.Disclaimer, behaviour, "<p>DISCLAIMERTEXT</p>")));
+            var body = Body(Run(Eml("{\\rtf1\\ansi{\\pard NEW\\par}{\\pard{\\b From:} Partner\\par}{\\pard QUOTE\\par}}", "text/rtf"))).Trim();
+
+            // The outermost group opened by the first brace must close only at the last one.
+            var depth = 0;
+            var closedAt = -1;
+            for (var i = 0; i < body.Length && closedAt < 0; i++)
+            {
+                i += body[i] == '\\' ? 1 : 0;
+                depth += body[i] == '{' ? 1 : body[i] == '}' ? -1 : 0;
+                closedAt = depth == 0 && body[i] == '}' ? i : -1;
+            }
+
+            Assert.Equal(body.Length - 1, closedAt);
+            Assert.Contains("DISCLAIMERTEXT", body);
         }
 
         private static string Eml(string body, string contentType = "text/html; charset=utf-8", string headers = "", string subject = "Offer")

@@ -460,11 +460,11 @@ namespace LannoBex.Transport.Business
                                             listEventLog.ToAdd(2, "body value is empty, continue");
                                             continue;
                                         }
-                                        // Every body function builds from tci.Body, which this
-                                        // method never reassigns. When two body functions run in
-                                        // one pass, the later write starts from that same text
-                                        // again rather than from the result of the earlier one.
-                                        var htmlWithBodyAdded = parametersOfAddTextBegin.Value + tci.Body;
+                                        // Every body function builds from the current body, so
+                                        // when two body functions (or one and the tracking pixel)
+                                        // run in one pass, the later write starts from the result
+                                        // of the earlier one.
+                                        var htmlWithBodyAdded = parametersOfAddTextBegin.Value + ToReadableBody(mailItem.Message.Body);
                                         ModifyContent(encoding, rule, mailItem, htmlWithBodyAdded);
                                         listEventLog.ToAdd(2, "Body '" + parametersOfAddTextBegin.Value + "' added to begining");
                                         continue;
@@ -476,7 +476,7 @@ namespace LannoBex.Transport.Business
                                             listEventLog.ToAdd(1, "Body value is empty, continue");
                                             continue;
                                         }
-                                        var htmlWithBodyAdded2 = tci.Body + parametersOfAddTextLast.Value;
+                                        var htmlWithBodyAdded2 = ToReadableBody(mailItem.Message.Body) + parametersOfAddTextLast.Value;
                                         ModifyContent(encoding, rule, mailItem, htmlWithBodyAdded2);
                                         listEventLog.ToAdd(2, "Body '" + parametersOfAddTextLast.Value + "' added to end");
                                         continue;
@@ -488,7 +488,7 @@ namespace LannoBex.Transport.Business
                                             listEventLog.ToAdd(1, "Body value is empty, continue");
                                             continue;
                                         }
-                                        var htmlWithBodyAdded3 = Regex.Replace(tci.Body, parametersOfBodyReplaceKeyValue.Key, parametersOfBodyReplaceKeyValue.Value, RegexOptions.IgnoreCase);
+                                        var htmlWithBodyAdded3 = Regex.Replace(ToReadableBody(mailItem.Message.Body), parametersOfBodyReplaceKeyValue.Key, parametersOfBodyReplaceKeyValue.Value, RegexOptions.IgnoreCase);
                                         ModifyContent(encoding, rule, mailItem, htmlWithBodyAdded3);
                                         listEventLog.ToAdd(2, "Body '" + parametersOfBodyReplaceKeyValue.Key + "' replaced with '" + parametersOfBodyReplaceKeyValue.Value + "'");
                                         continue;
@@ -500,7 +500,7 @@ namespace LannoBex.Transport.Business
                                             listEventLog.ToAdd(2, "Body value is empty, continue");
                                             continue;
                                         }
-                                        var htmlWithBodyAdded4 = Regex.Replace(tci.Body, parametersOfBodyRemoveKeyValue.Key, "", RegexOptions.IgnoreCase);
+                                        var htmlWithBodyAdded4 = Regex.Replace(ToReadableBody(mailItem.Message.Body), parametersOfBodyRemoveKeyValue.Key, "", RegexOptions.IgnoreCase);
                                         ModifyContent(encoding, rule, mailItem, htmlWithBodyAdded4);
                                         listEventLog.ToAdd(2, "Body '" + parametersOfBodyRemoveKeyValue.Key + "' removed");
                                         continue;
@@ -695,11 +695,17 @@ namespace LannoBex.Transport.Business
                                                 // The header is rewritten after each valid address,
                                                 // so the final header reflects all removals. If no
                                                 // address is valid, the header is left as it was.
+                                                // The envelope recipient is removed as well, since
+                                                // delivery comes from the envelope.
                                                 existingRecipientsList.RemoveAll(addr => addr.Equals(item, StringComparison.OrdinalIgnoreCase));
                                                 var updatedCcHeader = string.Join(", ", existingRecipientsList);
                                                 headersRemove.RemoveAll("Cc");
                                                 var newCcHeader = new TextHeader("Cc", updatedCcHeader);
                                                 mailItem.AddHeader(newCcHeader);
+                                                foreach (var envelopeRecipient in mailItem.Recipients.Where(x => x.Address.ToString().Equals(item, StringComparison.OrdinalIgnoreCase)).ToList())
+                                                {
+                                                    mailItem.Recipients.Remove(envelopeRecipient.Address);
+                                                }
                                             }
                                         }
 
@@ -801,6 +807,10 @@ namespace LannoBex.Transport.Business
                                                 headersRemove2.RemoveAll("Bcc");
                                                 var newCcHeader = new TextHeader("Bcc", updatedCcHeader);
                                                 mailItem.AddHeader(newCcHeader);
+                                                foreach (var envelopeRecipient in mailItem.Recipients.Where(x => x.Address.ToString().Equals(item, StringComparison.OrdinalIgnoreCase)).ToList())
+                                                {
+                                                    mailItem.Recipients.Remove(envelopeRecipient.Address);
+                                                }
                                             }
                                         }
 
@@ -848,9 +858,22 @@ namespace LannoBex.Transport.Business
                                         var subject = mailItem.Message?.Subject;
                                         if (sharedTextValueDto.IsNullOrEmpty())
                                         {
+                                            // The URL is seen by every recipient, so the blind
+                                            // copies named in the Bcc header are left out.
+                                            var bccAddresses = new List<string>();
+                                            for (var bccRecipient = mailItem.Message.MimeDocument?.RootPart.Headers.FindFirst(HeaderId.Bcc)?.FirstChild; bccRecipient != null; bccRecipient = bccRecipient.NextSibling)
+                                            {
+                                                bccAddresses.Add(((MimeRecipient)bccRecipient).Email);
+                                            }
+
                                             var recipients = new StringBuilder();
                                             for (var i = 0; i < ptRecipients?.Count; i++)       // Even though it is unlikely to be zero, let us check it again.
                                             {
+                                                if (bccAddresses.Contains(mailItem.Recipients[i].Address.ToString(), StringComparer.OrdinalIgnoreCase))
+                                                {
+                                                    continue;
+                                                }
+
                                                 recipients.Append(mailItem.Recipients[i].Address);
                                                 recipients.Append('|');
                                             }
@@ -886,7 +909,7 @@ namespace LannoBex.Transport.Business
 
                                         if (!insertHtml.IsNullOrEmpty())
                                         {
-                                            var pixelTrackingHtml = tci.Body;
+                                            var pixelTrackingHtml = ToReadableBody(mailItem.Message.Body);
                                             // The pixel goes in just before the first </body>,
                                             // matched case-insensitively. A body without that tag
                                             // gets no pixel.
@@ -1236,7 +1259,8 @@ namespace LannoBex.Transport.Business
         /// <summary>
         /// Reads the current body, merges the template in at the position set by behaviourType, and
         /// writes the body back. It returns trace lines for the caller's log. Nothing is written
-        /// when the body format or behaviour matches no case.
+        /// when the body format or behaviour matches no case, or when the HTML separator insertion
+        /// fails.
         /// </summary>
         private List<string> InsertContent(Encoding encoding, RuleModel rule, MailItem mailItem, string template, Guid behaviourType)
         {
@@ -1389,7 +1413,18 @@ namespace LannoBex.Transport.Business
                     {
                         case BehaviourType.Turkish.PrependEnterpriceToMessage:
                         case BehaviourType.English.PrependEnterpriceToMessage:
-                            newBody = template + "\n\n" + body;
+                            // The template goes in front of the first paragraph, inside the
+                            // document's outermost group, so the body stays one RTF document.
+                            var firstParagraphIndex = body.IndexOf("\\pard");
+                            if (firstParagraphIndex != -1)
+                            {
+                                newBody = body.Substring(0, firstParagraphIndex) + template + body.Substring(firstParagraphIndex);
+                            }
+                            else
+                            {
+                                newBody = template + "\n\n" + body;
+                            }
+
                             tags.Add($"Template append to start of body");
                             isContentEdited = true;
                             break;
@@ -1474,7 +1509,18 @@ namespace LannoBex.Transport.Business
 
                         case BehaviourType.Turkish.PlaceAfterMessageNotSeperatorLine:
                         case BehaviourType.English.PlaceAfterMessageNotSeperatorLine:
-                            newBody = body + "\n\n" + template;
+                            // The template goes just before the document's final closing brace,
+                            // inside the outermost group.
+                            var lastBraceIndex = body.LastIndexOf('}');
+                            if (lastBraceIndex != -1)
+                            {
+                                newBody = body.Substring(0, lastBraceIndex) + template + body.Substring(lastBraceIndex);
+                            }
+                            else
+                            {
+                                newBody = body + "\n\n" + template;
+                            }
+
                             tags.Add($"Template added to body");
                             isContentEdited = true;
                             break;
@@ -1539,8 +1585,8 @@ namespace LannoBex.Transport.Business
 
                         case BehaviourType.Turkish.PlaceBelowNewMessageBeforeSeperatorLine:
                         case BehaviourType.English.PlaceBelowNewMessageBeforeSeperatorLine:
-                            // Errors here are logged and swallowed. newBody then stays empty, yet
-                            // isContentEdited is still set, so an empty body is written.
+                            // Errors here are logged and swallowed. isContentEdited is then left
+                            // unset, so the body stays as it was.
                             try
                             {
                                 var conditions = new List<(string, int)>();
@@ -1561,6 +1607,7 @@ namespace LannoBex.Transport.Business
                                 var myRules = SeparatorRulesLoader.FromArray(conditions.Select(x => x.Item1).ToList());
                                 newBody = SignatureInserter.InsertContentBasedOnConditions(body, template, myRules, true);
                                 tags.Add($"Template added above the seperator");
+                                isContentEdited = true;
                             }
                             catch (Exception ex)
                             {
@@ -1568,7 +1615,6 @@ namespace LannoBex.Transport.Business
                                 tags.Add($"InsertContent error with html:" + ex.Message);
                             }
 
-                            isContentEdited = true;
                             break;
 
                         case BehaviourType.Turkish.PlaceAfterMessageNotSeperatorLine:
@@ -1613,6 +1659,13 @@ namespace LannoBex.Transport.Business
                 {
                     writeEncoding = Encoding.GetEncoding(rule.Options.Encoding.HeaderContentTypeEncoding);
                     tags.Add($"Encoding changed to '" + rule.Options.Encoding.HeaderContentTypeEncoding + "'");
+                }
+
+                // A UTF-8 body is written without a byte order mark, which would otherwise land
+                // in the content.
+                if (writeEncoding is UTF8Encoding && encoding is UTF8Encoding)
+                {
+                    writeEncoding = new UTF8Encoding(false);
                 }
 
                 tags.Add($"MailItem '{mailItem.Message.MessageId}' writting...");
@@ -1689,6 +1742,13 @@ namespace LannoBex.Transport.Business
             if (rule.Options.Encoding.HeaderContentTypeEncodingEnabled == 1)
             {
                 writeEncoding = Encoding.GetEncoding(rule.Options.Encoding.HeaderContentTypeEncoding);
+            }
+
+            // A UTF-8 body is written without a byte order mark, which would otherwise land in
+            // the content.
+            if (writeEncoding is UTF8Encoding && encoding is UTF8Encoding)
+            {
+                writeEncoding = new UTF8Encoding(false);
             }
 
             using (var writeStream = mailItem.Message.Body.GetContentWriteStream())
@@ -2019,9 +2079,8 @@ namespace LannoBex.Transport.Business
 
             var cacheKey = $"GetCachedLoadTemplate-{oCatalog.RowGuid}";
             var cached = SharedMemory.Get<string>(cacheKey);
-            // An empty template is cached as the text "emptyTemplate". The first call returns the
-            // empty load result, while later calls return that marker text, which is then inserted
-            // as content.
+            // An empty template is cached as the text "emptyTemplate", so it is not loaded again;
+            // every call returns an empty string for it.
             if (cached == null)
             {
                 var newCached = TemplateBrowseBusiness.LoadTemplateContent(oCatalog);
@@ -2037,7 +2096,7 @@ namespace LannoBex.Transport.Business
                 cached = newCached;
             }
 
-            return cached;
+            return cached == "emptyTemplate" ? string.Empty : cached;
         }
 
         /// <summary>
