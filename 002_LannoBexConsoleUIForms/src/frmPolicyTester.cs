@@ -104,7 +104,7 @@ namespace LannoBex.Console.UI.Forms
             using (var dlg = new OpenFileDialog())
             {
                 dlg.FileName = "*.*";
-                dlg.Filter = "All Files (*.*)|All Files";
+                dlg.Filter = "All Files (*.*)|*.*";
                 dlg.FilterIndex = 0;
                 dlg.RestoreDirectory = false;
 
@@ -710,6 +710,12 @@ namespace LannoBex.Console.UI.Forms
 
         private void LoadWeb(Panel pnl, string body)
         {
+            // The previous preview's browser is disposed, not only removed, so its native
+            // resources are released.
+            foreach (var old in pnl.Controls.OfType<Control>().ToList())
+            {
+                old.Dispose();
+            }
             pnl.Controls.Clear();
             // A fresh browser replaces the previous preview on each run.
             var wb1 = new WebBrowser();
@@ -727,8 +733,10 @@ namespace LannoBex.Console.UI.Forms
             {
                 // Controls[0] is the browser that LoadWeb added. This button is hidden until a run
                 // completes.
-                var frm = new frmInfo("Html Source", (this.pnlWeb.Controls[0] as WebBrowser).DocumentText);
-                frm.ShowDialog();
+                using (var frm = new frmInfo("Html Source", (this.pnlWeb.Controls[0] as WebBrowser).DocumentText))
+                {
+                    frm.ShowDialog();
+                }
             }
             else
             {

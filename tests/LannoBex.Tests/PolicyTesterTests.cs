@@ -192,6 +192,34 @@ namespace LannoBex.Tests
         }
 
         [Fact]
+        public void AddFile_ListsTheFilesOfTheFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "pt-folder-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "offer.pdf"), "12345");
+            var form = Open(Guid.Empty, true);
+            var listed = new List<string>();
+
+            WithDialogs(() => Ctl<Button>(form, "btnAddFile").PerformClick(), dlg =>
+            {
+                // Typing a folder into "File name" and pressing Open opens that folder.
+                dlg.Controls.OfType<ComboBox>().Single(x => x.Text == "*.*").Text = folder;
+                dlg.Controls.OfType<Button>().Single(x => x.Text == "Open").PerformClick();
+                var view = dlg.Controls.OfType<ListView>().Single();
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (view.Items.Count == 0 && watch.Elapsed.TotalSeconds < 5)
+                {
+                    Application.DoEvents();
+                }
+                listed.AddRange(view.Items.Cast<ListViewItem>().Select(x => x.Text));
+                dlg.Controls.OfType<Button>().Single(x => x.Text == "Cancel").PerformClick();
+            });
+            Directory.Delete(folder, true);
+
+            Assert.Equal(new[] { "offer.pdf" }, listed);
+        }
+
+        [Fact]
         public void RunAllRules_LogsRulesAndConditions_ShowsPassAndThePreview()
         {
             var signature = Rule("Signature", new[] { SenderInternal(), Subject("*draft*", false) }, Signature);
