@@ -152,6 +152,23 @@ namespace LannoBex.Tests
             frm.Close();
         }
 
+        [Fact]
+        public void Copy_OfAnEmptyField_LeavesTheClipboardEmpty()
+        {
+            // An entry without RecipientStatus, which the list shows as an empty cell.
+            var log = new MessageTrackingLogItem { Timestamp = new DateTime(2025, 6, 2, 9, 0, 0), Sender = "a@x.test", MessageId = "<m1@x.test>" };
+            var dlg = new frmMessageIdResults(log.MessageId, new List<MessageTrackingLogItem> { log });
+            dlg.Show();
+            Ctl<ListView>(dlg, "lvLogs").Items[0].Focused = true;
+            Clipboard.SetText("earlier");
+
+            Call(dlg, "tsmCopyRecipientsStatus_Click");
+            Assert.Equal("", Clipboard.GetText());
+            Call(dlg, "tsmCopySender_Click");
+            Assert.Equal("a@x.test", Clipboard.GetText());
+            dlg.Close();
+        }
+
         [Theory]
         [InlineData("ex*", true, "EX02")]
         [InlineData("*01", true, "MBX01")]

@@ -194,6 +194,20 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
         }
 
         /// <summary>
+        /// Clipboard.SetText throws on a null or empty string, so an empty field clears the
+        /// clipboard instead.
+        /// </summary>
+        private static void CopyToClipboard(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                Clipboard.Clear();
+                return;
+            }
+            Clipboard.SetText(text);
+        }
+
+        /// <summary>
         /// Every Copy handler follows this pattern. It warns when no row has focus, and otherwise
         /// copies one field of the row's Tag entry rather than the text shown in the cell.
         /// </summary>
@@ -206,7 +220,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).Timestamp));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).Timestamp));
         }
 
         private void tsmCopySender_Click(object sender, EventArgs e)
@@ -218,7 +232,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).Sender));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).Sender));
         }
 
         private void tsmCopyRecipients_Click(object sender, EventArgs e)
@@ -230,7 +244,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).Recipients));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).Recipients));
         }
 
         private void tsmCopyRecipientsStatus_Click(object sender, EventArgs e)
@@ -242,7 +256,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).RecipientStatus));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).RecipientStatus));
         }
 
         private void tsmCopyMessageSubject_Click(object sender, EventArgs e)
@@ -254,7 +268,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).MessageSubject));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).MessageSubject));
         }
 
         private void tsmCopyEventId_Click(object sender, EventArgs e)
@@ -266,7 +280,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).EventId));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).EventId));
         }
 
         private void tsmCopySource_Click(object sender, EventArgs e)
@@ -278,7 +292,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).Source));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).Source));
         }
 
         private void tsmCopyMessageId_Click(object sender, EventArgs e)
@@ -290,7 +304,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).MessageId));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).MessageId));
         }
 
         private void tsmCopySize_Click(object sender, EventArgs e)
@@ -302,7 +316,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).TotalBytes));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).TotalBytes));
         }
 
         private void tsmCopyServer_Click(object sender, EventArgs e)
@@ -314,7 +328,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).ServerHostName));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).ServerHostName));
         }
 
         private void tsmCopyEventData_Click(object sender, EventArgs e)
@@ -326,7 +340,7 @@ namespace LannoBex.Tool.MessageTrackingLog.Forms
                 UIHelper.Instance.ShowWarning("Please select any row", "Warning");
                 return;
             }
-            Clipboard.SetText(Convert.ToString((fi.Tag as MessageTrackingLogItem).EventData));
+            CopyToClipboard(Convert.ToString((fi.Tag as MessageTrackingLogItem).EventData));
         }
     }
 }
