@@ -109,59 +109,67 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                             // Only users with a thumbnailPhoto value are returned, so accounts
                             // without a photo never reach the loop.
                             searcher.Filter = "(&(objectClass=user)(thumbnailPhoto=*))";
+                            // Without a page size the server returns only up to its size limit,
+                            // so users past the first page would not be exported.
+                            searcher.PageSize = 1500;
                             searcher.PropertiesToLoad.Add("thumbnailPhoto");
                             searcher.PropertiesToLoad.Add("sAMAccountName");
 
-                            foreach (SearchResult result in searcher.FindAll())
+                            using (var results = searcher.FindAll())
                             {
-                                // Checked once per user, so a cancel takes effect between users
-                                // and the previous user's file is already complete.
-                                if (_cancellationTokenSource.IsCancellationRequested)
+                                foreach (SearchResult result in results)
                                 {
-                                    this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
-                                    break;
-                                }
-
-                                var userEntry = result.GetDirectoryEntry();
-                                if (userEntry.Properties["thumbnailPhoto"].Value != null)
-                                {
-                                    var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
-                                    var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
-
-                                    // JPEG data starts with the bytes FF D8. Anything else,
-                                    // including arrays shorter than two bytes, is decoded with
-                                    // System.Drawing and re-encoded as JPEG. A PNG, which starts
-                                    // 89 50, is converted this way.
-                                    if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
+                                    // Checked once per user, so a cancel takes effect between users
+                                    // and the previous user's file is already complete.
+                                    if (_cancellationTokenSource.IsCancellationRequested)
                                     {
-                                        try
-                                        {
-                                            using (var ms = new System.IO.MemoryStream(photoBytes))
-                                            {
-                                                using (var img = System.Drawing.Image.FromStream(ms))
-                                                {
-                                                    using (var jpgStream = new System.IO.MemoryStream())
-                                                    {
-                                                        img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                                                        photoBytes = jpgStream.ToArray();
-                                                    }
-                                                }
-                                            }
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
-                                            // A photo that cannot be decoded skips only this user,
-                                            // and the loop goes on.
-                                            continue;
-                                        }
+                                        this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
+                                        break;
                                     }
 
-                                    // The file is named after the sAMAccountName and overwrites
-                                    // any earlier export. Import reads the account name back from
-                                    // this file name.
-                                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
-                                    this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
+                                    using (var userEntry = result.GetDirectoryEntry())
+                                    {
+                                        if (userEntry.Properties["thumbnailPhoto"].Value != null)
+                                        {
+                                            var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
+                                            var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
+
+                                            // JPEG data starts with the bytes FF D8. Anything else,
+                                            // including arrays shorter than two bytes, is decoded with
+                                            // System.Drawing and re-encoded as JPEG. A PNG, which starts
+                                            // 89 50, is converted this way.
+                                            if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
+                                            {
+                                                try
+                                                {
+                                                    using (var ms = new System.IO.MemoryStream(photoBytes))
+                                                    {
+                                                        using (var img = System.Drawing.Image.FromStream(ms))
+                                                        {
+                                                            using (var jpgStream = new System.IO.MemoryStream())
+                                                            {
+                                                                img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                                photoBytes = jpgStream.ToArray();
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
+                                                    // A photo that cannot be decoded skips only this user,
+                                                    // and the loop goes on.
+                                                    continue;
+                                                }
+                                            }
+
+                                            // The file is named after the sAMAccountName and overwrites
+                                            // any earlier export. Import reads the account name back from
+                                            // this file name.
+                                            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
+                                            this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
+                                        }
+                                    }
                                 }
                             }
                         }
@@ -235,48 +243,53 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                             searcher.PropertiesToLoad.Add("thumbnailPhoto");
                             searcher.PropertiesToLoad.Add("sAMAccountName");
 
-                            foreach (SearchResult result in searcher.FindAll())
+                            using (var results = searcher.FindAll())
                             {
-                                if (_cancellationTokenSource.IsCancellationRequested)
+                                foreach (SearchResult result in results)
                                 {
-                                    this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
-                                    break;
-                                }
-
-                                var userEntry = result.GetDirectoryEntry();
-                                if (userEntry.Properties["thumbnailPhoto"].Value != null)
-                                {
-                                    var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
-                                    var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
-
-                                    if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
+                                    if (_cancellationTokenSource.IsCancellationRequested)
                                     {
-                                        try
-                                        {
-                                            using (var ms = new System.IO.MemoryStream(photoBytes))
-                                            {
-                                                using (var img = System.Drawing.Image.FromStream(ms))
-                                                {
-                                                    using (var jpgStream = new System.IO.MemoryStream())
-                                                    {
-                                                        img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                                                        photoBytes = jpgStream.ToArray();
-                                                    }
-                                                }
-                                            }
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
-                                            continue;
-                                        }
+                                        this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
+                                        break;
                                     }
 
-                                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
-                                    // Set only after a file has been written, so a failed
-                                    // conversion also ends in the not-found warning.
-                                    isExisted = true;
-                                    this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
+                                    using (var userEntry = result.GetDirectoryEntry())
+                                    {
+                                        if (userEntry.Properties["thumbnailPhoto"].Value != null)
+                                        {
+                                            var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
+                                            var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
+
+                                            if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
+                                            {
+                                                try
+                                                {
+                                                    using (var ms = new System.IO.MemoryStream(photoBytes))
+                                                    {
+                                                        using (var img = System.Drawing.Image.FromStream(ms))
+                                                        {
+                                                            using (var jpgStream = new System.IO.MemoryStream())
+                                                            {
+                                                                img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                                photoBytes = jpgStream.ToArray();
+                                                            }
+                                                        }
+                                                    }
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
+                                                    continue;
+                                                }
+                                            }
+
+                                            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
+                                            // Set only after a file has been written, so a failed
+                                            // conversion also ends in the not-found warning.
+                                            isExisted = true;
+                                            this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
+                                        }
+                                    }
                                 }
                             }
                         }
@@ -350,13 +363,15 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                                 var result = searcher.FindOne();
                                 if (result != null)
                                 {
-                                    var userEntry = result.GetDirectoryEntry();
-                                    // The file bytes are stored as they are, with no format check,
-                                    // and replace any existing photo.
-                                    userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
-                                    // A failed commit throws to the catch below, which stops all
-                                    // files not yet processed.
-                                    userEntry.CommitChanges();
+                                    using (var userEntry = result.GetDirectoryEntry())
+                                    {
+                                        // The file bytes are stored as they are, with no format check,
+                                        // and replace any existing photo.
+                                        userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
+                                        // A failed commit throws to the catch below, which stops all
+                                        // files not yet processed.
+                                        userEntry.CommitChanges();
+                                    }
 
                                     this.rtbLog2.ToLog($"Kullanıcı: {samAccountName} için fotoğraf import edildi.");
                                 }
@@ -420,9 +435,11 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                             var result = searcher.FindOne();
                             if (result != null)
                             {
-                                var userEntry = result.GetDirectoryEntry();
-                                userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
-                                userEntry.CommitChanges();
+                                using (var userEntry = result.GetDirectoryEntry())
+                                {
+                                    userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
+                                    userEntry.CommitChanges();
+                                }
 
                                 this.rtbLog2.ToLog($"Kullanıcı: {samAccountName} için fotoğraf import edildi.");
                             }
