@@ -63,86 +63,94 @@ namespace LannoBex.Tool.MailboxPhotoExport
                         btnPhotoSync.Enabled = false;
                         btnPhotoSync.Refresh();
                     });
-                    List<UserPhotoItem> userPhotoItems = new List<UserPhotoItem>();
-                    NCExchangeHelper exh = new NCExchangeHelper();
-                    rtbLog2.ToInvoke(() =>
+                    try
                     {
-                        rtbLog2.Text = string.Empty;
-                        rtbLog2.ToLog("Retrieving FQDN..");
-                    });
-                    // If the FQDN lookup, the connection check or the mailbox fetch fails, nothing
-                    // is collected and the run ends with the "No photos were transferred" warning.
-                    var fqdn = exh.GetFQDN();
-                    if (fqdn.IsOk)
-                    {
-                        rtbLog2.ToLog("FQDN is " + fqdn.Data);
-                        var url = "http://" + fqdn.Data + "/powershell";
-                        rtbLog2.ToLog("Check connection " + url);
-                        if (exh.CheckConnection(url).IsOk)
+                        List<UserPhotoItem> userPhotoItems = new List<UserPhotoItem>();
+                        NCExchangeHelper exh = new NCExchangeHelper();
+                        rtbLog2.ToInvoke(() =>
                         {
-                            rtbLog2.ToLog("Connection successfuly!");
-                            rtbLog2.ToLog("Retrieving mailbox..");
-                            var mbox = exh.GetMailBox();
-                            if (mbox.IsOk)
+                            rtbLog2.Text = string.Empty;
+                            rtbLog2.ToLog("Retrieving FQDN..");
+                        });
+                        // If the FQDN lookup, the connection check or the mailbox fetch fails, nothing
+                        // is collected and the run ends with the "No photos were transferred" warning.
+                        var fqdn = exh.GetFQDN();
+                        if (fqdn.IsOk)
+                        {
+                            rtbLog2.ToLog("FQDN is " + fqdn.Data);
+                            var url = "http://" + fqdn.Data + "/powershell";
+                            rtbLog2.ToLog("Check connection " + url);
+                            if (exh.CheckConnection(url).IsOk)
                             {
-                                rtbLog2.ToLog($"{mbox.Data.Count} items found");
-                                foreach (var item in mbox.Data)
+                                rtbLog2.ToLog("Connection successfuly!");
+                                rtbLog2.ToLog("Retrieving mailbox..");
+                                var mbox = exh.GetMailBox();
+                                if (mbox.IsOk)
                                 {
-                                    // Checked once per mailbox, so a photo request already in
-                                    // progress finishes before the loop stops.
-                                    if (_cancellationTokenSource.IsCancellationRequested)
+                                    rtbLog2.ToLog($"{mbox.Data.Count} items found");
+                                    foreach (var item in mbox.Data)
                                     {
-                                        rtbLog2.ToLog("Cancelled", LogSeverityEnum.Warning);
-                                        break;
-                                    }
-                                    if (item.HasPicture)
-                                    {
-                                        rtbLog2.ToLog("Retrieving photo " + item.SamAccountName + " ..");
-                                        var photo = exh.GetUserPhoto(item.SamAccountName);
-                                        // A failed photo fetch is skipped without a log line, and
-                                        // that account gets no file.
-                                        if (photo.IsOk)
+                                        // Checked once per mailbox, so a photo request already in
+                                        // progress finishes before the loop stops.
+                                        if (_cancellationTokenSource.IsCancellationRequested)
                                         {
-                                            rtbLog2.ToLog($"{item.SamAccountName} done, {photo.Data.PictureData.Length} bytes");
-                                            userPhotoItems.Add(photo.Data);
+                                            rtbLog2.ToLog("Cancelled", LogSeverityEnum.Warning);
+                                            break;
                                         }
-                                    }
-                                    else
-                                    {
-                                        rtbLog2.ToLog(item.SamAccountName + " have no any photo!", LogSeverityEnum.Warning);
+                                        if (item.HasPicture)
+                                        {
+                                            rtbLog2.ToLog("Retrieving photo " + item.SamAccountName + " ..");
+                                            var photo = exh.GetUserPhoto(item.SamAccountName);
+                                            // A failed photo fetch is skipped without a log line, and
+                                            // that account gets no file.
+                                            if (photo.IsOk)
+                                            {
+                                                rtbLog2.ToLog($"{item.SamAccountName} done, {photo.Data.PictureData.Length} bytes");
+                                                userPhotoItems.Add(photo.Data);
+                                            }
+                                        }
+                                        else
+                                        {
+                                            rtbLog2.ToLog(item.SamAccountName + " have no any photo!", LogSeverityEnum.Warning);
+                                        }
                                     }
                                 }
                             }
                         }
-                    }
-                    // Files are written only after every fetch has finished. After a cancel, this
-                    // check stops the loop before the first write, so a cancelled run writes no
-                    // files.
-                    foreach (var item in userPhotoItems)
-                    {
-                        if (_cancellationTokenSource.IsCancellationRequested)
+                        // Files are written only after every fetch has finished. After a cancel, this
+                        // check stops the loop before the first write, so a cancelled run writes no
+                        // files.
+                        foreach (var item in userPhotoItems)
                         {
-                            rtbLog2.ToLog("Cancelled..", LogSeverityEnum.Warning);
-                            break;
+                            if (_cancellationTokenSource.IsCancellationRequested)
+                            {
+                                rtbLog2.ToLog("Cancelled..", LogSeverityEnum.Warning);
+                                break;
+                            }
+                            rtbLog2.ToLog("Writing " + item.SamAccountName + " photo to file");
+                            // Base64 turns every 3 bytes into 4 characters. A 3000-byte photo becomes
+                            // 4000 characters.
+                            var base64 = Convert.ToBase64String(item.PictureData);
+                            // One text file per account, named "<SamAccountName>.nc", in the shared
+                            // user-photo folder.
+                            var filePath = (item.SamAccountName + ".nc").ToAttachPath(Common.Contants.PathConstants.UserPhotosPath);
+                            Singleton<FileHelper>.Instance.WriteToFile(filePath, base64);
+                            rtbLog2.ToLog(item.SamAccountName + " finished successfully");
                         }
-                        rtbLog2.ToLog("Writing " + item.SamAccountName + " photo to file");
-                        // Base64 turns every 3 bytes into 4 characters. A 3000-byte photo becomes
-                        // 4000 characters.
-                        var base64 = Convert.ToBase64String(item.PictureData);
-                        // One text file per account, named "<SamAccountName>.nc", in the shared
-                        // user-photo folder.
-                        var filePath = (item.SamAccountName + ".nc").ToAttachPath(Common.Contants.PathConstants.UserPhotosPath);
-                        Singleton<FileHelper>.Instance.WriteToFile(filePath, base64);
-                        rtbLog2.ToLog(item.SamAccountName + " finished successfully");
+                        // Counts photos fetched, not files written.
+                        if (userPhotoItems.Count > 0)
+                        {
+                            rtbLog2.ToLog("All of done.");
+                        }
+                        else
+                        {
+                            rtbLog2.ToLog("No photos were transferred", LogSeverityEnum.Warning);
+                        }
                     }
-                    // Counts photos fetched, not files written.
-                    if (userPhotoItems.Count > 0)
+                    catch (Exception ex)
                     {
-                        rtbLog2.ToLog("All of done.");
-                    }
-                    else
-                    {
-                        rtbLog2.ToLog("No photos were transferred", LogSeverityEnum.Warning);
+                        // An error ends the run: it is logged here, and the button is re-enabled below.
+                        rtbLog2.ToLog("Error: " + ex.Message, LogSeverityEnum.Error);
                     }
                     btnPhotoSync.ToInvoke(() =>
                     {
@@ -171,6 +179,8 @@ namespace LannoBex.Tool.MailboxPhotoExport
             if (Singleton<UIHelper>.Instance.Confirm("Do you want to single Photo Export?"))
             {
                 var oldText = btnPhotoSync.Text;
+                // A bulk export still running keeps its button disabled after this one ends.
+                var oldEnabled = btnPhotoSync.Enabled;
                 btnPhotoSync.Text = "In progress..";
                 btnPhotoSync.Enabled = false;
                 btnPhotoSync.Refresh();
@@ -231,7 +241,7 @@ namespace LannoBex.Tool.MailboxPhotoExport
                     rtbLog2.ToLog("No photos were transferred", LogSeverityEnum.Warning);
                 }
                 btnPhotoSync.Text = oldText;
-                btnPhotoSync.Enabled = true;
+                btnPhotoSync.Enabled = oldEnabled;
                 btnPhotoSync.Refresh();
             }
         }
