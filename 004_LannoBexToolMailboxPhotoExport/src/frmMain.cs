@@ -184,68 +184,61 @@ namespace LannoBex.Tool.MailboxPhotoExport
                 btnPhotoSync.Text = "In progress..";
                 btnPhotoSync.Enabled = false;
                 btnPhotoSync.Refresh();
-                try
+                List<UserPhotoItem> userPhotoItems = new List<UserPhotoItem>();
+                NCExchangeHelper exh = new NCExchangeHelper();
+                rtbLog2.Text = string.Empty;
+                rtbLog2.ToLog("Retrieving FQDN..");
+                var fqdn = exh.GetFQDN();
+                if (fqdn.IsOk)
                 {
-                    List<UserPhotoItem> userPhotoItems = new List<UserPhotoItem>();
-                    NCExchangeHelper exh = new NCExchangeHelper();
-                    rtbLog2.Text = string.Empty;
-                    rtbLog2.ToLog("Retrieving FQDN..");
-                    var fqdn = exh.GetFQDN();
-                    if (fqdn.IsOk)
+                    rtbLog2.ToLog("FQDN is " + fqdn.Data);
+                    var url = "http://" + fqdn.Data + "/powershell";
+                    rtbLog2.ToLog("Check connection " + url);
+                    if (exh.CheckConnection(url).IsOk)
                     {
-                        rtbLog2.ToLog("FQDN is " + fqdn.Data);
-                        var url = "http://" + fqdn.Data + "/powershell";
-                        rtbLog2.ToLog("Check connection " + url);
-                        if (exh.CheckConnection(url).IsOk)
+                        rtbLog2.ToLog("Connection successfuly!");
+                        rtbLog2.ToLog("Retrieving mailbox..");
+                        // The loop below handles however many mailboxes come back for this name,
+                        // including none.
+                        var mbox = exh.GetMailBox(samAccountName);
+                        if (mbox.IsOk)
                         {
-                            rtbLog2.ToLog("Connection successfuly!");
-                            rtbLog2.ToLog("Retrieving mailbox..");
-                            // The loop below handles however many mailboxes come back for this name,
-                            // including none.
-                            var mbox = exh.GetMailBox(samAccountName);
-                            if (mbox.IsOk)
+                            rtbLog2.ToLog($"{mbox.Data.Count} items found");
+                            foreach (var item in mbox.Data)
                             {
-                                rtbLog2.ToLog($"{mbox.Data.Count} items found");
-                                foreach (var item in mbox.Data)
+                                if (item.HasPicture)
                                 {
-                                    if (item.HasPicture)
+                                    rtbLog2.ToLog("Retrieving photo " + item.SamAccountName + " ..");
+                                    var photo = exh.GetUserPhoto(item.SamAccountName);
+                                    if (photo.IsOk)
                                     {
-                                        rtbLog2.ToLog("Retrieving photo " + item.SamAccountName + " ..");
-                                        var photo = exh.GetUserPhoto(item.SamAccountName);
-                                        if (photo.IsOk)
-                                        {
-                                            rtbLog2.ToLog($"{item.SamAccountName} done, {photo.Data.PictureData.Length} bytes");
-                                            userPhotoItems.Add(photo.Data);
-                                        }
+                                        rtbLog2.ToLog($"{item.SamAccountName} done, {photo.Data.PictureData.Length} bytes");
+                                        userPhotoItems.Add(photo.Data);
                                     }
-                                    else
-                                    {
-                                        rtbLog2.ToLog(item.SamAccountName + " have no any photo!", LogSeverityEnum.Warning);
-                                    }
+                                }
+                                else
+                                {
+                                    rtbLog2.ToLog(item.SamAccountName + " have no any photo!", LogSeverityEnum.Warning);
                                 }
                             }
                         }
                     }
-                    foreach (var item in userPhotoItems)
-                    {
-                        rtbLog2.ToLog("Writing " + item.SamAccountName + " photo to file");
-                        var base64 = Convert.ToBase64String(item.PictureData);
-                        var filePath = (item.SamAccountName + ".nc").ToAttachPath(Common.Contants.PathConstants.UserPhotosPath);
-                        Singleton<FileHelper>.Instance.WriteToFile(filePath, base64);
-                        rtbLog2.ToLog(item.SamAccountName + " finished successfully");
-                    }
-                    if (userPhotoItems.Count > 0)
-                    {
-                        rtbLog2.ToLog("All of done.");
-                    }
-                    else
-                    {
-                        rtbLog2.ToLog("No photos were transferred", LogSeverityEnum.Warning);
-                    }
                 }
-                catch (Exception ex)
+                foreach (var item in userPhotoItems)
                 {
-                    rtbLog2.ToLog("Error: " + ex.Message, LogSeverityEnum.Error);
+                    rtbLog2.ToLog("Writing " + item.SamAccountName + " photo to file");
+                    var base64 = Convert.ToBase64String(item.PictureData);
+                    var filePath = (item.SamAccountName + ".nc").ToAttachPath(Common.Contants.PathConstants.UserPhotosPath);
+                    Singleton<FileHelper>.Instance.WriteToFile(filePath, base64);
+                    rtbLog2.ToLog(item.SamAccountName + " finished successfully");
+                }
+                if (userPhotoItems.Count > 0)
+                {
+                    rtbLog2.ToLog("All of done.");
+                }
+                else
+                {
+                    rtbLog2.ToLog("No photos were transferred", LogSeverityEnum.Warning);
                 }
                 btnPhotoSync.Text = oldText;
                 btnPhotoSync.Enabled = oldEnabled;
