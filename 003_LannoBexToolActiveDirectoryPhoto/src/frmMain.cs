@@ -109,67 +109,63 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                             // Only users with a thumbnailPhoto value are returned, so accounts
                             // without a photo never reach the loop.
                             searcher.Filter = "(&(objectClass=user)(thumbnailPhoto=*))";
+                            searcher.PropertiesToLoad.Add("thumbnailPhoto");
+                            searcher.PropertiesToLoad.Add("sAMAccountName");
                             // Without a page size the server returns only up to its size limit,
                             // so users past the first page would not be exported.
                             searcher.PageSize = 1500;
-                            searcher.PropertiesToLoad.Add("thumbnailPhoto");
-                            searcher.PropertiesToLoad.Add("sAMAccountName");
 
-                            using (var results = searcher.FindAll())
+                            using var results = searcher.FindAll();
+                            foreach (SearchResult result in results)
                             {
-                                foreach (SearchResult result in results)
+                                // Checked once per user, so a cancel takes effect between users
+                                // and the previous user's file is already complete.
+                                if (_cancellationTokenSource.IsCancellationRequested)
                                 {
-                                    // Checked once per user, so a cancel takes effect between users
-                                    // and the previous user's file is already complete.
-                                    if (_cancellationTokenSource.IsCancellationRequested)
-                                    {
-                                        this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
-                                        break;
-                                    }
+                                    this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
+                                    break;
+                                }
 
-                                    using (var userEntry = result.GetDirectoryEntry())
+                                using var userEntry = result.GetDirectoryEntry();
+                                if (userEntry.Properties["thumbnailPhoto"].Value != null)
+                                {
+                                    var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
+                                    var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
+
+                                    // JPEG data starts with the bytes FF D8. Anything else,
+                                    // including arrays shorter than two bytes, is decoded with
+                                    // System.Drawing and re-encoded as JPEG. A PNG, which starts
+                                    // 89 50, is converted this way.
+                                    if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
                                     {
-                                        if (userEntry.Properties["thumbnailPhoto"].Value != null)
+                                        try
                                         {
-                                            var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
-                                            var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
-
-                                            // JPEG data starts with the bytes FF D8. Anything else,
-                                            // including arrays shorter than two bytes, is decoded with
-                                            // System.Drawing and re-encoded as JPEG. A PNG, which starts
-                                            // 89 50, is converted this way.
-                                            if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
+                                            using (var ms = new System.IO.MemoryStream(photoBytes))
                                             {
-                                                try
+                                                using (var img = System.Drawing.Image.FromStream(ms))
                                                 {
-                                                    using (var ms = new System.IO.MemoryStream(photoBytes))
+                                                    using (var jpgStream = new System.IO.MemoryStream())
                                                     {
-                                                        using (var img = System.Drawing.Image.FromStream(ms))
-                                                        {
-                                                            using (var jpgStream = new System.IO.MemoryStream())
-                                                            {
-                                                                img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                                                                photoBytes = jpgStream.ToArray();
-                                                            }
-                                                        }
+                                                        img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                        photoBytes = jpgStream.ToArray();
                                                     }
                                                 }
-                                                catch (Exception ex)
-                                                {
-                                                    this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
-                                                    // A photo that cannot be decoded skips only this user,
-                                                    // and the loop goes on.
-                                                    continue;
-                                                }
                                             }
-
-                                            // The file is named after the sAMAccountName and overwrites
-                                            // any earlier export. Import reads the account name back from
-                                            // this file name.
-                                            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
-                                            this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
+                                            // A photo that cannot be decoded skips only this user,
+                                            // and the loop goes on.
+                                            continue;
                                         }
                                     }
+
+                                    // The file is named after the sAMAccountName and overwrites
+                                    // any earlier export. Import reads the account name back from
+                                    // this file name.
+                                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
+                                    this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
                                 }
                             }
                         }
@@ -243,53 +239,49 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                             searcher.PropertiesToLoad.Add("thumbnailPhoto");
                             searcher.PropertiesToLoad.Add("sAMAccountName");
 
-                            using (var results = searcher.FindAll())
+                            using var results = searcher.FindAll();
+                            foreach (SearchResult result in results)
                             {
-                                foreach (SearchResult result in results)
+                                if (_cancellationTokenSource.IsCancellationRequested)
                                 {
-                                    if (_cancellationTokenSource.IsCancellationRequested)
-                                    {
-                                        this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
-                                        break;
-                                    }
+                                    this.rtbLog2.ToLog("Cancelled..", LannoBex.Common.UIExtensions.LogSeverityEnum.Warn);
+                                    break;
+                                }
 
-                                    using (var userEntry = result.GetDirectoryEntry())
+                                using var userEntry = result.GetDirectoryEntry();
+                                if (userEntry.Properties["thumbnailPhoto"].Value != null)
+                                {
+                                    var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
+                                    var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
+
+                                    if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
                                     {
-                                        if (userEntry.Properties["thumbnailPhoto"].Value != null)
+                                        try
                                         {
-                                            var photoBytes = userEntry.Properties["thumbnailPhoto"].Value as byte[];
-                                            var fileName = userEntry.Properties["sAMAccountName"].Value.ToString();
-
-                                            if (photoBytes.Length < 2 || photoBytes[0] != 0xFF || photoBytes[1] != 0xD8)
+                                            using (var ms = new System.IO.MemoryStream(photoBytes))
                                             {
-                                                try
+                                                using (var img = System.Drawing.Image.FromStream(ms))
                                                 {
-                                                    using (var ms = new System.IO.MemoryStream(photoBytes))
+                                                    using (var jpgStream = new System.IO.MemoryStream())
                                                     {
-                                                        using (var img = System.Drawing.Image.FromStream(ms))
-                                                        {
-                                                            using (var jpgStream = new System.IO.MemoryStream())
-                                                            {
-                                                                img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                                                                photoBytes = jpgStream.ToArray();
-                                                            }
-                                                        }
+                                                        img.Save(jpgStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                        photoBytes = jpgStream.ToArray();
                                                     }
                                                 }
-                                                catch (Exception ex)
-                                                {
-                                                    this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
-                                                    continue;
-                                                }
                                             }
-
-                                            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
-                                            // Set only after a file has been written, so a failed
-                                            // conversion also ends in the not-found warning.
-                                            isExisted = true;
-                                            this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            this.rtbLog2.ToLog($"Resim formatı dönüştürülemedi. Kullanıcı: {fileName}, Hata: {ex.Message}", LannoBex.Common.UIExtensions.LogSeverityEnum.Error);
+                                            continue;
                                         }
                                     }
+
+                                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(Common.Contants.PathConstants.ADUserPhotosPath, fileName + ".jpg"), photoBytes);
+                                    // Set only after a file has been written, so a failed
+                                    // conversion also ends in the not-found warning.
+                                    isExisted = true;
+                                    this.rtbLog2.ToLog($"Kullanıcı: {fileName} için fotoğraf export edildi.");
                                 }
                             }
                         }
@@ -363,15 +355,13 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                                 var result = searcher.FindOne();
                                 if (result != null)
                                 {
-                                    using (var userEntry = result.GetDirectoryEntry())
-                                    {
-                                        // The file bytes are stored as they are, with no format check,
-                                        // and replace any existing photo.
-                                        userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
-                                        // A failed commit throws to the catch below, which stops all
-                                        // files not yet processed.
-                                        userEntry.CommitChanges();
-                                    }
+                                    using var userEntry = result.GetDirectoryEntry();
+                                    // The file bytes are stored as they are, with no format check,
+                                    // and replace any existing photo.
+                                    userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
+                                    // A failed commit throws to the catch below, which stops all
+                                    // files not yet processed.
+                                    userEntry.CommitChanges();
 
                                     this.rtbLog2.ToLog($"Kullanıcı: {samAccountName} için fotoğraf import edildi.");
                                 }
@@ -435,11 +425,9 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                             var result = searcher.FindOne();
                             if (result != null)
                             {
-                                using (var userEntry = result.GetDirectoryEntry())
-                                {
-                                    userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
-                                    userEntry.CommitChanges();
-                                }
+                                using var userEntry = result.GetDirectoryEntry();
+                                userEntry.Properties["thumbnailPhoto"].Value = photoBytes;
+                                userEntry.CommitChanges();
 
                                 this.rtbLog2.ToLog($"Kullanıcı: {samAccountName} için fotoğraf import edildi.");
                             }
