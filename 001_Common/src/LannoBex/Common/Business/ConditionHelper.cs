@@ -690,7 +690,7 @@ namespace LannoBex.Common.Business
                 new ConditionItem(FunctionSubject2Guid, 3, "Add to end of subject", true),
                 new ConditionItem(FunctionSubject3Guid, 4, "Crop start of subject", true),
                 new ConditionItem(FunctionSubject4Guid, 5, "Crop end of subject", true),
-                new ConditionItem(FunctionSubject5Guid.ToGuid(), 6, "Replace text from subject", true),
+                new ConditionItem(FunctionSubject5Guid, 6, "Replace text from subject", true),
                 new ConditionItem(FunctionSubject6Guid, 7, "Remove text from subject", true),
                 new ConditionItem(FunctionToUpperGuid, 8, "To Upper Case", true),
                 new ConditionItem(FunctionToLowerGuid, 9, "To Lower Case", true),
@@ -707,7 +707,7 @@ namespace LannoBex.Common.Business
 
                 new ConditionItem(FunctionBody1Guid, 2, "Add to beginning of body", true),
                 new ConditionItem(FunctionBody2Guid, 3, "Add to end of body", true),
-                new ConditionItem(FunctionBody3Guid.ToGuid(), 4, "Replace text from body", true),
+                new ConditionItem(FunctionBody3Guid, 4, "Replace text from body", true),
                 new ConditionItem(FunctionBody4Guid, 5, "Remove text from body", true),
             }.Where(x => x.IsEnabled).ToList();
         }
@@ -734,7 +734,7 @@ namespace LannoBex.Common.Business
 
                 new ConditionItem(FunctionRecipient1Guid, 2, "Recipient Add", true),
                 new ConditionItem(FunctionRecipient2Guid, 3, "Recipient Remove", true),
-                new ConditionItem(FunctionRecipient3Guid.ToGuid(), 4, "Cc Add", true),
+                new ConditionItem(FunctionRecipient3Guid, 4, "Cc Add", true),
                 new ConditionItem(FunctionRecipient4Guid, 5, "Cc Remove", true),
                 new ConditionItem(FunctionRecipient5Guid, 6, "Bcc Add", true),
                 new ConditionItem(FunctionRecipient6Guid, 7, "Bcc Remove", true),

@@ -155,8 +155,7 @@ namespace LannoBex.Common.Business
         /// </summary>
         public static void AddOrUpdate(string key, object value)
         {
-            var cacheMinute = CacheIntervalInMinute;
-            var cacheItem = new CacheItem(value, cacheMinute);
+            var cacheItem = new CacheItem(value, CacheIntervalInMinute);
 
             // The update delegate ignores the old value, so the last writer wins.
             Dic.AddOrUpdate(key, cacheItem, (k, oldVal) =>
