@@ -497,13 +497,13 @@ namespace LannoBex.Common.Business
                     dict.Add(string.Format("r{0}", i + 1), () => RunCondition(ref oCondition, tci));
                 }
 
-                var p = new ConditionEngineExpressionParserBusiness(dict);
+                var parser = new ConditionEngineExpressionParserBusiness(dict);
 
-                var tmp = GetConditionString(runnedConditions, false);
+                var expression = GetConditionString(runnedConditions, false);
                 // An empty expression means every condition was disabled, or building the string
                 // failed and its exception was swallowed. Both cases count as a match here, so
                 // RunSingleRule checks the enabled counts itself.
-                if (tmp.IsNullOrEmpty())
+                if (expression.IsNullOrEmpty())
                 {
                     resultItem.Data = true;
                     return resultItem;
@@ -511,7 +511,7 @@ namespace LannoBex.Common.Business
 
                 // Conditions run lazily, only for the tokens the parser actually evaluates.
                 // RunnedConditionNames therefore lists only the evaluated ones.
-                var result = p.Parse(tmp).Evaluate();
+                var result = parser.Parse(expression).Evaluate();
                 resultItem.Data = result;
             }
             catch (Exception x)
@@ -1391,8 +1391,8 @@ namespace LannoBex.Common.Business
                             case "1de270b4-d10b-4da0-bbcc-c2dfa819d5de": // Binding All Data
                                 break;
                             case "02ea9d4a-a9b2-4f17-a108-58f07dae834c":
-                                var __value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
-                                var empty = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(__value);
+                                var countIsNoneJson = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var empty = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(countIsNoneJson);
                                 // With a null attachment list, the result stays false even for the
                                 // "empty" check.
                                 if (tci.Attachments != null)
@@ -1432,9 +1432,9 @@ namespace LannoBex.Common.Business
                                 result = logicResult;
                                 break;
                             case "9ce001bf-bfe6-419e-9c9c-1e84e4166ab4":
-                                var _value_a = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
-                                var cond_attachmentSpecificSize = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(_value_a);
-                                bool ass = false;
+                                var attachmentSpecificSizeJson = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_attachmentSpecificSize = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(attachmentSpecificSizeJson);
+                                bool anyAttachmentSizeInRange = false;
                                 if (tci.Attachments != null)
                                 {
                                     foreach (var a in tci.Attachments)
@@ -1444,16 +1444,16 @@ namespace LannoBex.Common.Business
                                         // single attachment is enough.
                                         if ((a.AttachmentFileSize / 1024L).IsValidRange(cond_attachmentSpecificSize.FromSize, cond_attachmentSpecificSize.ToSize))
                                         {
-                                            ass = true;
+                                            anyAttachmentSizeInRange = true;
                                             break;
                                         }
                                     }
                                 }
-                                result = ass;
+                                result = anyAttachmentSizeInRange;
                                 break;
                             case "615826a2-8e0c-4b79-bb3d-eacd773ff6e5":
-                                var value_b = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
-                                var cond_attachmentSpecificTotalSize = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(value_b);
+                                var attachmentSpecificTotalSizeJson = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_attachmentSpecificTotalSize = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(attachmentSpecificTotalSizeJson);
 
                                 bool resultAttachmentSpecificTotalSize = false;
                                 if (tci.Attachments != null)
@@ -1499,8 +1499,8 @@ namespace LannoBex.Common.Business
                 mailItemLog.ToAdd(LogLevel.Low, $"Verbose Condition mode on");
                 mailItemLog.ToAdd(LogLevel.Low, $"ConditionGuid: {ruleCondition.RowGuid} {result}");
 
-                var _flog =new FileLogHelper(PathConstants.TransportAgentLog);
-                _flog.WriteLog(Singleton<JsonHelper>.Instance.SerializeObject(mailItemLog));
+                var transportAgentLog =new FileLogHelper(PathConstants.TransportAgentLog);
+                transportAgentLog.WriteLog(Singleton<JsonHelper>.Instance.SerializeObject(mailItemLog));
             }
 
             return result;
@@ -1910,15 +1910,15 @@ namespace LannoBex.Common.Business
             }
 
             var cacheKey = "AD-IsADDisabledUser-" + fromAddress.ToLower();
-            var isFound = SharedMemory.Get<SharedBooleanValueDto>(cacheKey);
-            if (SharedMemory.WillLogFileInformation && isFound != null)
+            var result = SharedMemory.Get<SharedBooleanValueDto>(cacheKey);
+            if (SharedMemory.WillLogFileInformation && result != null)
             {
                 cacheLog.WriteLog($"GetCachedUserIsDisabled {cacheKey} cache'de bulundu");
             }
 
-            if (isFound == null)
+            if (result == null)
             {
-                isFound = new SharedBooleanValueDto(false);
+                result = new SharedBooleanValueDto(false);
 
                 if (TurboCacheBusiness.ReadModel != null && TurboCacheBusiness.ReadModel.TryGetUserRecordByMail(fromAddress, out var userRecord))
                 {
@@ -1929,20 +1929,20 @@ namespace LannoBex.Common.Business
 
                     // Bit 0x2 of userAccountControl is the account-disabled flag.
                     var isDisabled = (userRecord.ToGetValue<int>("userAccountControl") & 0x2) != 0;
-                    isFound.Data = isDisabled;
+                    result.Data = isDisabled;
 
-                    SharedMemory.AddOrUpdate(cacheKey, isFound);
+                    SharedMemory.AddOrUpdate(cacheKey, result);
                     return isDisabled;
                 }
 
-                var tmpIsFound = LdapHelper.IsDisabledUser(fromAddress);
-                isFound.Data = tmpIsFound;
+                var isDisabledUser = LdapHelper.IsDisabledUser(fromAddress);
+                result.Data = isDisabledUser;
 
-                SharedMemory.AddOrUpdate(cacheKey, isFound);
+                SharedMemory.AddOrUpdate(cacheKey, result);
             }
 
             // A cached false also covers addresses that were never found.
-            return isFound.Data;
+            return result.Data;
         }
 
         /// <summary>
@@ -2168,8 +2168,8 @@ namespace LannoBex.Common.Business
                     }
                 }
 
-                var isAdGroup = LdapHelper.GetSingleGroup(fromAddress);
-                result.Data = isAdGroup;
+                var groupDistinguishedName = LdapHelper.GetSingleGroup(fromAddress);
+                result.Data = groupDistinguishedName;
                 // The directory answer is cached even when empty, so an address that is not a
                 // group is not looked up again.
                 SharedMemory.AddOrUpdate(cacheKey, result);
