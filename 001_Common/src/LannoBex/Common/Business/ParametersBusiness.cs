@@ -38,8 +38,8 @@ namespace LannoBex.Common.Business
             }
             // A null argument is written as an empty JSON array, so the next load returns an empty
             // list rather than null.
-            string parseResult = Singleton<JsonHelper>.Instance.SerializeObject(list, false);
-            Singleton<FileHelper>.Instance.WriteToFile(path, parseResult);
+            string parametersJson = Singleton<JsonHelper>.Instance.SerializeObject(list, false);
+            Singleton<FileHelper>.Instance.WriteToFile(path, parametersJson);
         }
         public static List<NcAttributeItem> GetCachedParameters()
         {
@@ -51,13 +51,13 @@ namespace LannoBex.Common.Business
             if (list == null)
             {
 
-                List<NcAttributeItem> temp = LoadParameters();
+                List<NcAttributeItem> parameters = LoadParameters();
                 // LoadParameters never returns null, so this branch always runs and caches what
                 // was read, an empty list included.
-                if (temp != null)
+                if (parameters != null)
                 {
-                    SharedMemory.AddOrUpdate(cacheName, temp);
-                    return temp;
+                    SharedMemory.AddOrUpdate(cacheName, parameters);
+                    return parameters;
                 }
                 list = new List<NcAttributeItem>();
                 SharedMemory.AddOrUpdate(cacheName,list);

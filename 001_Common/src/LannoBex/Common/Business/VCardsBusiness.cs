@@ -48,11 +48,11 @@ namespace LannoBex.Common.Business
             // calls reuse it.
             if (value == null)
             {
-                var file = LoadVCards();
-                if (file != null)
+                var vCards = LoadVCards();
+                if (vCards != null)
                 {
-                    SharedMemory.AddOrUpdate(key, file);
-                    return file;
+                    SharedMemory.AddOrUpdate(key, vCards);
+                    return vCards;
                 }
                 else
                 {
