@@ -255,15 +255,15 @@ namespace LannoBex.Common.Business
                                 rule.Value = Convert.ToString(senderDNEndsWith);
                                 break;
                             case "32887f06-d705-4909-bb14-f15a5258f897":
-                                var cond_msgInternal = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_msgInternal = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_msgInternal);
                                 break;
                             case "e74225d8-0761-4297-916d-f095b8c948dc":
-                                var cond_msgOutgoing = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_msgOutgoing = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_msgOutgoing);
                                 break;
                             case "de4caa64-dbd8-44f8-b351-d194a2b0feb1":
-                                var cond_senderDisabled = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_senderDisabled = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_senderDisabled);
                                 break;
                         }
@@ -302,15 +302,15 @@ namespace LannoBex.Common.Business
                                 rule.Value = Convert.ToString(senderDNEndsWith);
                                 break;
                             case "32887f06-d705-4909-bb14-f15a5258f897":
-                                var cond_msgInternal = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_msgInternal = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_msgInternal);
                                 break;
                             case "e74225d8-0761-4297-916d-f095b8c948dc":
-                                var cond_msgOutgoing = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_msgOutgoing = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_msgOutgoing);
                                 break;
                             case "de4caa64-dbd8-44f8-b351-d194a2b0feb1":
-                                var cond_senderDisabled = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_senderDisabled = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_senderDisabled);
                                 break;
                         }
@@ -351,15 +351,15 @@ namespace LannoBex.Common.Business
                             case "1de270b4-d10b-4da0-bbcc-c2dfa819d5de":
                                 break;
                             case "32887f06-d705-4909-bb14-f15a5258f897":
-                                var cond_directionInternal = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_directionInternal = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_directionInternal);
                                 break;
                             case "758bfa38-c5fc-4ddc-afad-fe17a3d8faca":
-                                var cond_directionOutgoing = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_directionOutgoing = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_directionOutgoing);
                                 break;
                             case "63047b33-9013-4de1-b011-a9187494c6c2":
-                                var cond_directionIncoming = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_directionIncoming = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_directionIncoming);
                                 break;
                         }
@@ -389,19 +389,19 @@ namespace LannoBex.Common.Business
                             case "1de270b4-d10b-4da0-bbcc-c2dfa819d5de":
                                 break;
                             case "5a43f1a2-c718-43f7-878e-b4ac71bd13a0":
-                                var cond_newMessage = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_newMessage = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_newMessage);
                                 break;
                             case "52b96206-540a-4087-b20c-9dfef7e25b9c":
-                                var cond_replyAndForward = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_replyAndForward = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_replyAndForward);
                                 break;
                             case "0155d4f5-9db4-4f6d-89cb-87bc47d274e4":
-                                var cond_oof = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_oof = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_oof);
                                 break;
                             case "89f3740f-d6f0-4517-b345-54170856ba9a":
-                                var cond_mettingRequest = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_mettingRequest = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_mettingRequest);
                                 break;
                         }
@@ -412,11 +412,11 @@ namespace LannoBex.Common.Business
                             case "1de270b4-d10b-4da0-bbcc-c2dfa819d5de": // Binding All Data
                                 break;
                             case "02ea9d4a-a9b2-4f17-a108-58f07dae834c":
-                                var cond_attachmentEmpty = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_attachmentEmpty = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_attachmentEmpty);
                                 break;
                             case "d5ce92c5-982e-483b-93d7-bc43bcffded9":
-                                var cond_attachmentNotEmpty = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_attachmentNotEmpty = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_attachmentNotEmpty);
                                 break;
                             case "2ee4e23f-870e-437a-ab52-1f74523c28d1":
@@ -437,11 +437,11 @@ namespace LannoBex.Common.Business
                         switch (item.OperatorType.ToString())
                         {
                             case "b72ea92a-cef2-434d-b5cc-9c48fbcf3d13": // Is Encypted
-                                var cond_isEncrypted = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_isEncrypted = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_isEncrypted);
                                 break;
                             case "4c3e0c4a-3294-4498-a4c9-eb792a34d901": // Is Digitaly Signed
-                                var cond_isDigitalySigned = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(item.Value)).ToBool();
+                                var cond_isDigitalySigned = Singleton<JsonHelper>.Instance.SerializeObject(item.Value).ToBool();
                                 rule.Value = Convert.ToString(cond_isDigitalySigned);
                                 break;
                             case "1de270b4-d10b-4da0-bbcc-c2dfa819d5de":
@@ -555,7 +555,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "c14c68ed-4615-41af-b409-c3aa7e0a8a8f":// SenderAddressIsIn
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_senderAdressIsIn = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedEmailAddressesDto>(_value);
                                     var valueArray = new List<string>();
                                     if (cond_senderAdressIsIn != null)
@@ -585,7 +585,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "7b433134-727b-4668-9447-548ba6ceaa38": // SenderDirectoryPathContains
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_senderDirectoryPathContains = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     bool innerResult = false;
 
@@ -612,7 +612,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "5ab42651-8e7d-448e-aa00-9f11cd54bd64":// SenderIsAdGroup
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_senderIsAdGroup = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     bool innerResult = false;
 
@@ -634,7 +634,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "aece4c1b-dd67-4fa0-b452-8576269230de":
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     SharedActiveDirectoryFilterDto activeDirectoryFilter = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedActiveDirectoryFilterDto>(_value);
                                     bool innerResult = false;
                                     if (!tci.From.Address.IsNullOrEmpty())
@@ -677,7 +677,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "c9107b7c-c032-4070-80e6-2c65933beb01":// SenderIsInGroupAndNestedgroup
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_senderIsInGroupAndNestedgroup = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     bool innerResult = false;
 
@@ -712,7 +712,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "9bb74da9-96b4-4b1a-b3dc-5f80a70f482d":// SenderDNEndsWith
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var senderDNEndsWith = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     bool innerResult = false;
 
@@ -742,17 +742,17 @@ namespace LannoBex.Common.Business
                                 }
                                 break;
                             case "32887f06-d705-4909-bb14-f15a5258f897": // IsInternal
-                                var cond_msgInternal = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_msgInternal = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 // A configured false matches external senders, and a configured
                                 // true matches internal ones.
                                 result = cond_msgInternal.ToBool() == tci.From.IsInternal;
                                 break;
                             case "e74225d8-0761-4297-916d-f095b8c948dc": // IsOutgoing
-                                var cond_msgOutgoing = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_msgOutgoing = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 result = cond_msgOutgoing.ToBool() == !tci.From.IsInternal;
                                 break;
                             case "de4caa64-dbd8-44f8-b351-d194a2b0feb1": // SenderDisabled
-                                var cond_senderDisabled = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_senderDisabled = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 {
                                     var innerResult = false;
                                     // The configured value is read but not used. Only internal
@@ -777,7 +777,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "c14c68ed-4615-41af-b409-c3aa7e0a8a8f": // RecipientAdressIsIn
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_recipients_RecipientAdressIsIn = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedEmailAddressesDto>(_value);
                                     var valueList = new List<string>();
                                     if (cond_recipients_RecipientAdressIsIn != null)
@@ -817,7 +817,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "7b433134-727b-4668-9447-548ba6ceaa38": // RecipientsDirectoryPathContains
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_recipientsRecipientsDirectoryPathContains = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     var andResult = false;
                                     foreach (var recipient in tci.Recipients)
@@ -855,7 +855,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "5ab42651-8e7d-448e-aa00-9f11cd54bd64":   // RecipientsIsAdGroup
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_recipients_RecipientsIsAdGroup = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     var andResult = false;
                                     foreach (var recipient in tci.Recipients)
@@ -883,7 +883,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "aece4c1b-dd67-4fa0-b452-8576269230de":
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     SharedActiveDirectoryFilterDto activeDirectoryFilter = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedActiveDirectoryFilterDto>(_value);
                                     bool andResult = false;
 
@@ -931,7 +931,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "c9107b7c-c032-4070-80e6-2c65933beb01":// RecipientIsInGroupAndNestedgroup
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_senderIsInGroupAndNestedgroup = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     var andResult = false;
                                     foreach (var recipient in tci.Recipients)
@@ -972,7 +972,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "a4275dd6-a353-4f79-ba3e-9ef8a17f5580": // RecipientsInBlackList
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_blackList = Singleton<JsonHelper>.Instance.DeserizalizeObject<RecipientsBlackListManagerDto>(_value);
                                     var valueList = new List<string>();
                                     if (cond_blackList != null)
@@ -1010,7 +1010,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "9bb74da9-96b4-4b1a-b3dc-5f80a70f482d":// RecipientDNEndsWith
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_recipients_RecipientDNEndsWith = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     var andResult = false;
                                     foreach (var recipient in tci.Recipients)
@@ -1037,7 +1037,7 @@ namespace LannoBex.Common.Business
                                 }
                                 break;
                             case "32887f06-d705-4909-bb14-f15a5258f897": // At Least One Recipient IsInternal
-                                var cond_msgInternal = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_msgInternal = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 var _atLeastInternalRecipientResult = false;
 
                                 foreach (var recipient in tci.Recipients)
@@ -1053,7 +1053,7 @@ namespace LannoBex.Common.Business
                                 result = _atLeastInternalRecipientResult;
                                 break;
                             case "e74225d8-0761-4297-916d-f095b8c948dc": // At Least One Recipient IsOutgoing
-                                var cond_msgOutgoing = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_msgOutgoing = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 var _atLeastOutgoingRecipientResult = false;
                                 foreach (var recipient in tci.Recipients)
                                 {
@@ -1066,7 +1066,7 @@ namespace LannoBex.Common.Business
                                 result = _atLeastOutgoingRecipientResult;
                                 break;
                             case "de4caa64-dbd8-44f8-b351-d194a2b0feb1": // At Least One Recipient Disabled
-                                var cond_senderDisabled = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_senderDisabled = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 {
                                     var innerResult = false;
                                     foreach (var recipient in tci.Recipients)
@@ -1096,7 +1096,7 @@ namespace LannoBex.Common.Business
                             case "1de270b4-d10b-4da0-bbcc-c2dfa819d5de": // Binding All Data
                                 break;
                             case "f62c0b1e-044d-48f4-b3f5-504a8046423e": // Subject Equals
-                                var cond_subjectEquals = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var cond_subjectEquals = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 // The comparison is case-insensitive on trimmed text. A null
                                 // subject or value throws, and the outer catch turns that into
                                 // false.
@@ -1104,7 +1104,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "d5ae9c57-dea0-4c25-b1d0-a1776a04c49c":// SubjectRegexPattern
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_subjectRegexPattern = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedTextValueDto>(_value);
                                     bool logicResult = false;
                                     try
@@ -1137,7 +1137,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "b08ca81d-9ee8-44f5-aa7f-e43f058a9751":
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_subjectContainKeywords = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedEditKeywordsDto>(_value);
                                     var valueList = new List<string>();
                                     if (cond_subjectContainKeywords != null)
@@ -1175,7 +1175,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "b08ca81d-9ee8-44f5-aa7f-e43f058a9751":
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_bodyContainKeywords = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedEditKeywordsDto>(_value);
                                     var valueLines = new List<string>();
                                     if (cond_bodyContainKeywords != null)
@@ -1229,7 +1229,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "97b8d772-06a9-4a10-a940-e0b737bcfd9f":
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     var cond_name = Singleton<JsonHelper>.Instance.DeserizalizeObject<MessageHeaderNameDto>(_value);
                                     var cond_name_result = false;
                                     // The header name pattern comes from ConditionHelper.GetText
@@ -1256,7 +1256,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "33111932-7479-44fa-ab2e-a7df43f18986":
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     MessageHeaderValueDto cond_value = Singleton<JsonHelper>.Instance.DeserizalizeObject<MessageHeaderValueDto>(_value);
                                     var cond_value_result = false;
                                     switch (cond_value.Condition.ConditionGuid.ToString())
@@ -1283,7 +1283,7 @@ namespace LannoBex.Common.Business
                                 break;
                             case "c3aab42f-3b7b-4a3f-848f-f428e21ceb14":
                                 {
-                                    var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                    var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                     MessageHeaderNameValueDto cond_nameValue = Singleton<JsonHelper>.Instance.DeserizalizeObject<MessageHeaderNameValueDto>(_value);
                                     var cond_nameValue_result = false;
                                     var namePattern = ConditionHelper.GetText(cond_nameValue.NamePattern.ConditionGuid).ToLowerEng();
@@ -1391,7 +1391,7 @@ namespace LannoBex.Common.Business
                             case "1de270b4-d10b-4da0-bbcc-c2dfa819d5de": // Binding All Data
                                 break;
                             case "02ea9d4a-a9b2-4f17-a108-58f07dae834c":
-                                var countIsNoneJson = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var countIsNoneJson = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 var empty = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(countIsNoneJson);
                                 // With a null attachment list, the result stays false even for the
                                 // "empty" check.
@@ -1399,7 +1399,7 @@ namespace LannoBex.Common.Business
                                     result = tci.Attachments.Count == 0;
                                 break;
                             case "d5ce92c5-982e-483b-93d7-bc43bcffded9":
-                                var _value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var _value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 var notEmpty = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(_value);
                                 if (tci.Attachments != null)
                                     result = tci.Attachments.Count > 0;
@@ -1407,7 +1407,7 @@ namespace LannoBex.Common.Business
                                     result = false;
                                 break;
                             case "2ee4e23f-870e-437a-ab52-1f74523c28d1":
-                                var value = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var value = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 var cond_containAttachmentBySpecificExt = Singleton<JsonHelper>.Instance.DeserizalizeObject<SharedEditKeywordsDto>(value);
                                 bool logicResult = false;
                                 if (tci.Attachments != null)
@@ -1432,7 +1432,7 @@ namespace LannoBex.Common.Business
                                 result = logicResult;
                                 break;
                             case "9ce001bf-bfe6-419e-9c9c-1e84e4166ab4":
-                                var attachmentSpecificSizeJson = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var attachmentSpecificSizeJson = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 var cond_attachmentSpecificSize = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(attachmentSpecificSizeJson);
                                 bool anyAttachmentSizeInRange = false;
                                 if (tci.Attachments != null)
@@ -1452,7 +1452,7 @@ namespace LannoBex.Common.Business
                                 result = anyAttachmentSizeInRange;
                                 break;
                             case "615826a2-8e0c-4b79-bb3d-eacd773ff6e5":
-                                var attachmentSpecificTotalSizeJson = Convert.ToString(Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value));
+                                var attachmentSpecificTotalSizeJson = Singleton<JsonHelper>.Instance.SerializeObject(ruleCondition.Value);
                                 var cond_attachmentSpecificTotalSize = Singleton<JsonHelper>.Instance.DeserizalizeObject<AttachmentSpecificSizeDto>(attachmentSpecificTotalSizeJson);
 
                                 bool resultAttachmentSpecificTotalSize = false;
