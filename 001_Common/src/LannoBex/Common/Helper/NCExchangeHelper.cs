@@ -272,9 +272,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -317,9 +317,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -446,9 +446,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -500,9 +500,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -549,9 +549,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -590,9 +590,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -630,9 +630,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -668,9 +668,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -716,9 +716,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -762,9 +762,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -838,10 +838,10 @@ namespace LannoBex.Common.Helper
                         // An exact, case-insensitive name match is also added. This runs once per
                         // loop pass, so the same server may be added many times; the Distinct call
                         // below collapses the duplicates.
-                        var result1 = discoveredServers.FirstOrDefault(x => x.Server.ToLowerEng() == input.ToLowerEng());
-                        if (result1 != null)
+                        var exactServer = discoveredServers.FirstOrDefault(x => x.Server.ToLowerEng() == input.ToLowerEng());
+                        if (exactServer != null)
                         {
-                            searchInServer.Add(result1.Server);
+                            searchInServer.Add(exactServer.Server);
                         }
                     }
                     // An empty input matches no server in the loop, so it falls back to every
@@ -912,9 +912,9 @@ namespace LannoBex.Common.Helper
                     {
                         res.IsOk = false;
                         res.ErrorRecord = new List<ErrorRecord>();
-                        foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                        foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                         {
-                            res.ErrorRecord.Add(file);
+                            res.ErrorRecord.Add(err);
                         }
                         // Querying stops at the first server reporting errors. Data still receives
                         // the entries gathered from the servers before it.
@@ -987,10 +987,10 @@ namespace LannoBex.Common.Helper
                                 searchInServer.Add(item.Server);
                             }
                         }
-                        var result1 = discoveredServers.FirstOrDefault(x => x.Server.ToLowerEng() == input.ToLowerEng());
-                        if (result1 != null)
+                        var exactServer = discoveredServers.FirstOrDefault(x => x.Server.ToLowerEng() == input.ToLowerEng());
+                        if (exactServer != null)
                         {
-                            searchInServer.Add(result1.Server);
+                            searchInServer.Add(exactServer.Server);
                         }
                     }
                     if (searchInServer.Count == 0 && (filter.SearchInServer.IsNullOrEmpty() || filter.SearchInServer == "*" || filter.SearchInServer == "**"))
@@ -1021,9 +1021,9 @@ namespace LannoBex.Common.Helper
                     {
                         res.IsOk = false;
                         res.ErrorRecord = new List<ErrorRecord>();
-                        foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                        foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                         {
-                            res.ErrorRecord.Add(file);
+                            res.ErrorRecord.Add(err);
                         }
                         break;
                     }
@@ -1072,9 +1072,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -1111,9 +1111,9 @@ namespace LannoBex.Common.Helper
                 {
                     res.IsOk = false;
                     res.ErrorRecord = new List<ErrorRecord>();
-                    foreach (ErrorRecord file in powerShellInstance.Streams.Error)
+                    foreach (ErrorRecord err in powerShellInstance.Streams.Error)
                     {
-                        res.ErrorRecord.Add(file);
+                        res.ErrorRecord.Add(err);
                     }
                 }
                 else
@@ -1188,7 +1188,7 @@ namespace LannoBex.Common.Helper
 
                 // Invoke<string> converts each expanded Sender value to a string. Null entries are
                 // handled in the loop below.
-                var psRes = powerShellInstance.Invoke<string>(); ;
+                var psRes = powerShellInstance.Invoke<string>();
 
                 if (powerShellInstance.Streams.Error.Count > 0)
                 {
