@@ -20,7 +20,7 @@ namespace LannoBex.Common.Helper
         public static T ToMap<T>(this PSObject psObject)
         {
             // T needs a public parameterless constructor.
-            var mailboxDb = Activator.CreateInstance<T>();
+            var mapped = Activator.CreateInstance<T>();
             foreach (var prop in typeof(T).GetProperties())
             {
                 try
@@ -35,37 +35,37 @@ namespace LannoBex.Common.Helper
                             // Missing or null source properties are skipped so the default value
                             // stays.
                             if (psObject.Properties[prop.Name]?.Value == null) break;
-                            prop.SetValue(mailboxDb, Convert.ToInt64(psObject.Properties[prop.Name].Value));
+                            prop.SetValue(mapped, Convert.ToInt64(psObject.Properties[prop.Name].Value));
                             break;
 
                         case "int32":
                         case "int":
                             if (psObject.Properties[prop.Name]?.Value == null) break;
-                            prop.SetValue(mailboxDb, Convert.ToInt32(psObject.Properties[prop.Name].Value));
+                            prop.SetValue(mapped, Convert.ToInt32(psObject.Properties[prop.Name].Value));
                             break;
 
                         case "bool":
                         case "boolean":
                             if (psObject.Properties[prop.Name]?.Value == null) break;
-                            prop.SetValue(mailboxDb, Convert.ToBoolean(psObject.Properties[prop.Name].Value));
+                            prop.SetValue(mapped, Convert.ToBoolean(psObject.Properties[prop.Name].Value));
                             break;
 
                         case "string":
                             if (psObject.Properties[prop.Name]?.Value == null) break;
                             // A list such as Recipients is joined into its addresses.
                             var value = psObject.Properties[prop.Name].Value;
-                            prop.SetValue(mailboxDb, value is System.Collections.IEnumerable list && !(value is string) ? string.Join(", ", list.Cast<object>()) : Convert.ToString(value));
+                            prop.SetValue(mapped, value is System.Collections.IEnumerable list && !(value is string) ? string.Join(", ", list.Cast<object>()) : Convert.ToString(value));
                             break;
 
                         case "datetime":
                             if (psObject.Properties[prop.Name]?.Value == null) break;
-                            prop.SetValue(mailboxDb, Convert.ToDateTime(psObject.Properties[prop.Name].Value));
+                            prop.SetValue(mapped, Convert.ToDateTime(psObject.Properties[prop.Name].Value));
                             break;
 
                         case "byte[]":
                             if (psObject.Properties[prop.Name]?.Value != null)
                             {
-                                prop.SetValue(mailboxDb, (byte[])psObject.Properties[prop.Name].Value);
+                                prop.SetValue(mapped, (byte[])psObject.Properties[prop.Name].Value);
                             }
                             break;
                     }
@@ -74,7 +74,7 @@ namespace LannoBex.Common.Helper
                 {
                 }
             }
-            return mailboxDb;
+            return mapped;
         }
 
         /// <summary>
