@@ -1300,7 +1300,7 @@ public class LdapHelper
         }
 
         // Lower-casing first lets the CN=/OU=/DC= checks below match any casing of the prefixes.
-        input = StringExtensions.ToLowerEng(input);
+        input = input.ToLowerEng();
 
         // A name with '/' and no '=' is taken as a canonical name; a DN whose values contain '/'
         // still has '=' and falls through to the DN check.
@@ -1309,7 +1309,7 @@ public class LdapHelper
             return NameFormatEnum.CanonicalName;
         }
 
-        if (input.Contains(StringExtensions.ToLowerEng("CN=")) || input.Contains(StringExtensions.ToLowerEng("OU=")) || input.Contains(StringExtensions.ToLowerEng("DC=")))
+        if (input.Contains("CN=".ToLowerEng()) || input.Contains("OU=".ToLowerEng()) || input.Contains("DC=".ToLowerEng()))
         {
             return NameFormatEnum.DistinguishedName;
         }

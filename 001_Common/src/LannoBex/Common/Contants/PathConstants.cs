@@ -111,15 +111,15 @@ namespace LannoBex.Common.Contants
 
             // Folders are created after all paths are assigned. Only folders are created, never
             // the JSON files, so readers must handle absent files.
-            FileExtensions.ToCreateDirectory(DataPath);
-            FileExtensions.ToCreateDirectory(SignaturesPath);
-            FileExtensions.ToCreateDirectory(DisclaimersPath);
-            FileExtensions.ToCreateDirectory(FileLogPath);
-            FileExtensions.ToCreateDirectory(ImagesPath);
-            FileExtensions.ToCreateDirectory(UserPhotosPath);
-            FileExtensions.ToCreateDirectory(ADUserPhotosPath);
-            FileExtensions.ToCreateDirectory(HtmlEditorPath);
-            FileExtensions.ToCreateDirectory(AssetsPath);
+            DataPath.ToCreateDirectory();
+            SignaturesPath.ToCreateDirectory();
+            DisclaimersPath.ToCreateDirectory();
+            FileLogPath.ToCreateDirectory();
+            ImagesPath.ToCreateDirectory();
+            UserPhotosPath.ToCreateDirectory();
+            ADUserPhotosPath.ToCreateDirectory();
+            HtmlEditorPath.ToCreateDirectory();
+            AssetsPath.ToCreateDirectory();
         }
     }
 }

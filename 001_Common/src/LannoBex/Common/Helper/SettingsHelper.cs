@@ -13,7 +13,7 @@ namespace LannoBex.Common.Helper
         public static TransportConvertedItem GetTransportConvertedItemSettings()
         {
             var item = new TransportConvertedItem();
-            if (FileExtensions.IsExists(PathConstants.TransportConvertedItemSettingsJson))
+            if (PathConstants.TransportConvertedItemSettingsJson.IsExists())
             {
                 // The deserialized result can replace the default with null if the file holds
                 // "null".
@@ -39,7 +39,7 @@ namespace LannoBex.Common.Helper
         public static AppSettingsItem GetAppSettings()
         {
             var item = new AppSettingsItem();
-            if (FileExtensions.IsExists(PathConstants.AppSettingsJson))
+            if (PathConstants.AppSettingsJson.IsExists())
             {
                 try
                 {
