@@ -16,15 +16,15 @@ namespace LannoBex.Common.Dtos
 #pragma warning disable CA1307
             // The join-then-split lets one entry hold several ';'-separated keywords and drops
             // empty ones.
-            var b = string.Join(";", this.Keywords).Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
+            var keywords = string.Join(";", this.Keywords).Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
 #pragma warning restore CA1307
 
-            var y = string.Join("; ", b);
+            var text = string.Join("; ", keywords);
 
             // Text is cut to 80 characters and "..." is appended only when cut.
             var maxLen = 80;
-            var ext = y.Length > maxLen ? "..." : string.Empty;
-            return y.Left(maxLen) + ext;
+            var ext = text.Length > maxLen ? "..." : string.Empty;
+            return text.Left(maxLen) + ext;
         }
     }
 }

@@ -15,10 +15,10 @@ namespace LannoBex.Common.Extensions
         {
             try
             {
-                if (dict == null || !dict.TryGetValue(key, out var obj) || obj == null)
+                if (dict == null || !dict.TryGetValue(key, out var value) || value == null)
                     return default;
 
-                return (T)obj;
+                return (T)value;
             }
             catch
             {

@@ -17,14 +17,14 @@ namespace LannoBex.Common.Helper
         /// </summary>
         public void DragControls(params Control[] ctrl)
         {
-            foreach (var obj in ctrl)
+            foreach (var control in ctrl)
             {
-                Control octrl = obj.Parent;
+                Control octrl = control.Parent;
                 // Walks up to the topmost ancestor, usually the form.
                 while (octrl?.Parent != null) { octrl = octrl.Parent; }
                 // A control with no parent, such as the form, drags itself.
-                if (octrl == null) { octrl = obj; }
-                obj.MouseMove += (object ss, MouseEventArgs ee) =>
+                if (octrl == null) { octrl = control; }
+                control.MouseMove += (object ss, MouseEventArgs ee) =>
                 {
                     if (ee.Button == MouseButtons.Left)
                     {
@@ -109,13 +109,13 @@ namespace LannoBex.Common.Helper
             okButton.Location = new Point(size.Width - 80, 39);
             inputBox.Controls.Add(okButton);
 
-            Button okButton2 = new Button();
-            okButton2.DialogResult = DialogResult.No;
-            okButton2.Name = "NoButton";
-            okButton2.Size = new Size(75, 23);
-            okButton2.Text = "&No";
-            okButton2.Location = new Point(size.Width - 80 - 80, 39);
-            inputBox.Controls.Add(okButton2);
+            Button noButton = new Button();
+            noButton.DialogResult = DialogResult.No;
+            noButton.Name = "NoButton";
+            noButton.Size = new Size(75, 23);
+            noButton.Text = "&No";
+            noButton.Location = new Point(size.Width - 80 - 80, 39);
+            inputBox.Controls.Add(noButton);
 
             Button cancelButton = new Button();
             cancelButton.DialogResult = DialogResult.Cancel;
