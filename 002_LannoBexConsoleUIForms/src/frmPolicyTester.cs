@@ -171,7 +171,7 @@ namespace LannoBex.Console.UI.Forms
         {
             // The caches are cleared before validation, so a run rejected below has still emptied
             // them.
-            SharedMemory.Clear((SharedClearType)(SharedClearType.ConditionsCache | SharedClearType.TurboCache));
+            SharedMemory.Clear(SharedClearType.ConditionsCache | SharedClearType.TurboCache);
 
             string fromAddress = this.txtFrom.Text.Trim();
             string toAddress = this.txtTo.Text.Trim();
@@ -244,8 +244,7 @@ namespace LannoBex.Console.UI.Forms
                     var groups = LdapHelper.GetAllGroups(fromAddress.LeftOrRight('@', true));
                     if (groups != null && groups.Count > 0)
                     {
-                        var group = groups[0];
-                        model.From.DistinguieshedName = group.DistinguishedName;
+                        model.From.DistinguieshedName = groups[0].DistinguishedName;
                     }
                 }
             }
