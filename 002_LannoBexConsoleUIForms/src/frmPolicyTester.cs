@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using LannoBex.Common.Business;
@@ -670,8 +669,6 @@ namespace LannoBex.Console.UI.Forms
         /// </summary>
         private bool RunRule(List<RuleCondition> conditions, ConditionEngineBusiness engine, TransportConvertedItem tci)
         {
-            var sw = new Stopwatch();
-
             List<GridConditionItem> gcItems = engine.ConvertToGridConditionItem(conditions);
 
             int index = 0;
