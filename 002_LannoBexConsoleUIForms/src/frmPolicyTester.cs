@@ -542,17 +542,17 @@ namespace LannoBex.Console.UI.Forms
                         string signatureBody = FileHelper.Instance.ReadAllText(filepath);
 
                         var esh = new EmailSignatureHelper();
-                        var esb = new ConditionEngineBusiness();
+                        var engine = new ConditionEngineBusiness();
                         var distinguishedName = string.Empty;
                         // A distinguished name resolved at run time wins. Otherwise it falls back
                         // to the cached user and then to the cached group lookup for the sender
                         // address.
                         if (tci.From.DistinguieshedName.IsNullOrEmpty())
                         {
-                            var user = esb.GetCachedUser(tci.From.Address);
+                            var user = engine.GetCachedUser(tci.From.Address);
                             if (user == null || user.ObjectGUID == Guid.Empty)
                             {
-                                distinguishedName = esb.GetCachedIsADGroupByFromAddress(tci.From.Address);
+                                distinguishedName = engine.GetCachedIsADGroupByFromAddress(tci.From.Address);
                             }
                             else
                             {
