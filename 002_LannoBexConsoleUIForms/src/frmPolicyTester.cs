@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using LannoBex.Common.Business;
@@ -171,7 +170,7 @@ namespace LannoBex.Console.UI.Forms
         {
             // The caches are cleared before validation, so a run rejected below has still emptied
             // them.
-            SharedMemory.Clear((SharedClearType)(SharedClearType.ConditionsCache | SharedClearType.TurboCache));
+            SharedMemory.Clear(SharedClearType.ConditionsCache | SharedClearType.TurboCache);
 
             string fromAddress = this.txtFrom.Text.Trim();
             string toAddress = this.txtTo.Text.Trim();
@@ -244,8 +243,7 @@ namespace LannoBex.Console.UI.Forms
                     var groups = LdapHelper.GetAllGroups(fromAddress.LeftOrRight('@', true));
                     if (groups != null && groups.Count > 0)
                     {
-                        var group = groups[0];
-                        model.From.DistinguieshedName = group.DistinguishedName;
+                        model.From.DistinguieshedName = groups[0].DistinguishedName;
                     }
                 }
             }
@@ -544,17 +542,17 @@ namespace LannoBex.Console.UI.Forms
                         string signatureBody = FileHelper.Instance.ReadAllText(filepath);
 
                         var esh = new EmailSignatureHelper();
-                        var esb = new ConditionEngineBusiness();
+                        var engine = new ConditionEngineBusiness();
                         var distinguishedName = string.Empty;
                         // A distinguished name resolved at run time wins. Otherwise it falls back
                         // to the cached user and then to the cached group lookup for the sender
                         // address.
                         if (tci.From.DistinguieshedName.IsNullOrEmpty())
                         {
-                            var user = esb.GetCachedUser(tci.From.Address);
+                            var user = engine.GetCachedUser(tci.From.Address);
                             if (user == null || user.ObjectGUID == Guid.Empty)
                             {
-                                distinguishedName = esb.GetCachedIsADGroupByFromAddress(tci.From.Address);
+                                distinguishedName = engine.GetCachedIsADGroupByFromAddress(tci.From.Address);
                             }
                             else
                             {
@@ -671,8 +669,6 @@ namespace LannoBex.Console.UI.Forms
         /// </summary>
         private bool RunRule(List<RuleCondition> conditions, ConditionEngineBusiness engine, TransportConvertedItem tci)
         {
-            var sw = new Stopwatch();
-
             List<GridConditionItem> gcItems = engine.ConvertToGridConditionItem(conditions);
 
             int index = 0;
