@@ -323,15 +323,15 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
         private void ImportPhotos()
         {
             var photoFiles = System.IO.Directory.GetFiles(Common.Contants.PathConstants.ADUserPhotosPath, "*.jpg");
-            var pngFileCount = photoFiles.Count();
+            var photoFileCount = photoFiles.Count();
             // With no files, the user is warned and no confirmation is asked.
-            if (pngFileCount == 0)
+            if (photoFileCount == 0)
             {
                 Singleton<UIHelper>.Instance.ShowWarning("Have no photos in ADUserPhotosPath path", "Warning");
                 return;
             }
 
-            if (Singleton<UIHelper>.Instance.Confirm($"Do you want to import {pngFileCount} items photos?"))
+            if (Singleton<UIHelper>.Instance.Confirm($"Do you want to import {photoFileCount} items photos?"))
             {
                 _cancellationTokenSource = new CancellationTokenSource();
                 try
