@@ -93,8 +93,6 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                         this.btnPhotoSync.Refresh();
                     });
 
-                    var ldapHelper = new LdapHelper();
-
                     rtbLog2.ToInvoke(() =>
                     {
                         this.rtbLog2.Text = string.Empty;
@@ -219,8 +217,6 @@ namespace LannoBex.Tool.ActiveDirectoryPhotoExport
                         this.btnPhotoSync.Enabled = false;
                         this.btnPhotoSync.Refresh();
                     });
-
-                    var ldapHelper = new LdapHelper();
 
                     rtbLog2.ToInvoke(() =>
                     {
