@@ -261,7 +261,7 @@ namespace LannoBex.Transport.Business
             // Holds true when no header name starts with X-LannoBex-Function, meaning no function
             // has run on this message yet. Functions run only while it is true, so a message that
             // already carries the header is not modified a second time.
-            var functionHeaderExist = tci.Headers.FirstOrDefault(x => x.Name.ToLowerEng().StartsWith(functionHeaderKey.ToLowerEng())) == null ? true : false;
+            var functionHeaderMissing = tci.Headers.FirstOrDefault(x => x.Name.ToLowerEng().StartsWith(functionHeaderKey.ToLowerEng())) == null;
             var functionActionCount = 0;
             // Resolved once per message and reused for every body read and write below, so the
             // read and write charsets stay consistent.
@@ -313,7 +313,7 @@ namespace LannoBex.Transport.Business
                         listEventLog.ToAdd(2, $"actionType:{action.ActionType} actionName:'{action.DisplayName}' in progress..");
                         if (action.ActionType == ActionTypeEnum.RemoteAction)
                         {
-                            if (functionHeaderExist == true)
+                            if (functionHeaderMissing == true)
                             {
                                 listEventLog.ToAdd(2, "Same server is avaiable for mail header");
                                 functionActionCount++;
@@ -476,8 +476,8 @@ namespace LannoBex.Transport.Business
                                             listEventLog.ToAdd(1, "Body value is empty, continue");
                                             continue;
                                         }
-                                        var htmlWithBodyAdded2 = ToReadableBody(mailItem.Message.Body) + parametersOfAddTextLast.Value;
-                                        ModifyContent(encoding, rule, mailItem, htmlWithBodyAdded2);
+                                        var htmlWithBodyAppended = ToReadableBody(mailItem.Message.Body) + parametersOfAddTextLast.Value;
+                                        ModifyContent(encoding, rule, mailItem, htmlWithBodyAppended);
                                         listEventLog.ToAdd(2, "Body '" + parametersOfAddTextLast.Value + "' added to end");
                                         continue;
 
@@ -488,8 +488,8 @@ namespace LannoBex.Transport.Business
                                             listEventLog.ToAdd(1, "Body value is empty, continue");
                                             continue;
                                         }
-                                        var htmlWithBodyAdded3 = Regex.Replace(ToReadableBody(mailItem.Message.Body), parametersOfBodyReplaceKeyValue.Key, parametersOfBodyReplaceKeyValue.Value, RegexOptions.IgnoreCase);
-                                        ModifyContent(encoding, rule, mailItem, htmlWithBodyAdded3);
+                                        var htmlWithBodyReplaced = Regex.Replace(ToReadableBody(mailItem.Message.Body), parametersOfBodyReplaceKeyValue.Key, parametersOfBodyReplaceKeyValue.Value, RegexOptions.IgnoreCase);
+                                        ModifyContent(encoding, rule, mailItem, htmlWithBodyReplaced);
                                         listEventLog.ToAdd(2, "Body '" + parametersOfBodyReplaceKeyValue.Key + "' replaced with '" + parametersOfBodyReplaceKeyValue.Value + "'");
                                         continue;
 
@@ -500,8 +500,8 @@ namespace LannoBex.Transport.Business
                                             listEventLog.ToAdd(2, "Body value is empty, continue");
                                             continue;
                                         }
-                                        var htmlWithBodyAdded4 = Regex.Replace(ToReadableBody(mailItem.Message.Body), parametersOfBodyRemoveKeyValue.Key, "", RegexOptions.IgnoreCase);
-                                        ModifyContent(encoding, rule, mailItem, htmlWithBodyAdded4);
+                                        var htmlWithBodyRemoved = Regex.Replace(ToReadableBody(mailItem.Message.Body), parametersOfBodyRemoveKeyValue.Key, "", RegexOptions.IgnoreCase);
+                                        ModifyContent(encoding, rule, mailItem, htmlWithBodyRemoved);
                                         listEventLog.ToAdd(2, "Body '" + parametersOfBodyRemoveKeyValue.Key + "' removed");
                                         continue;
 
@@ -729,31 +729,31 @@ namespace LannoBex.Transport.Business
                                         }
 
                                         listEventLog.ToAdd(1, "Bcc functions entered (add)");
-                                        var headers2 = mailItem.Message.MimeDocument.RootPart.Headers;
-                                        var existingRecipients2 = new List<string>();
+                                        var headersBcc = mailItem.Message.MimeDocument.RootPart.Headers;
+                                        var existingBccRecipients = new List<string>();
                                         // Same rebuild as for Cc but on Bcc. The added addresses
                                         // also go into the envelope recipients, which is what
                                         // delivers the blind copy.
-                                        var ccHeader2 = headers2.FindFirst(HeaderId.Bcc);
-                                        if (ccHeader2 != null)
+                                        var bccHeader = headersBcc.FindFirst(HeaderId.Bcc);
+                                        if (bccHeader != null)
                                         {
-                                            var ccRecipient = ccHeader2.FirstChild;
-                                            if (ccRecipient != null)
+                                            var bccRecipient = bccHeader.FirstChild;
+                                            if (bccRecipient != null)
                                             {
-                                                var emailAddress = ((MimeRecipient)ccRecipient).Email;
-                                                existingRecipients2.Add(emailAddress);
-                                                while (ccRecipient.NextSibling != null)
+                                                var emailAddress = ((MimeRecipient)bccRecipient).Email;
+                                                existingBccRecipients.Add(emailAddress);
+                                                while (bccRecipient.NextSibling != null)
                                                 {
-                                                    ccRecipient = ccRecipient.NextSibling;
-                                                    emailAddress = ((MimeRecipient)ccRecipient).Email;
-                                                    existingRecipients2.Add(emailAddress);
+                                                    bccRecipient = bccRecipient.NextSibling;
+                                                    emailAddress = ((MimeRecipient)bccRecipient).Email;
+                                                    existingBccRecipients.Add(emailAddress);
                                                 }
                                             }
                                         }
 
-                                        headers2.RemoveAll(HeaderId.Bcc);
-                                        existingRecipients2.AddRange(recipientBCCTrimArray);
-                                        var bccAddress = new AsciiTextHeader("Bcc", string.Join(", ", existingRecipients2.Select(x => new IdnMapping().GetAscii(x))));
+                                        headersBcc.RemoveAll(HeaderId.Bcc);
+                                        existingBccRecipients.AddRange(recipientBCCTrimArray);
+                                        var bccAddress = new AsciiTextHeader("Bcc", string.Join(", ", existingBccRecipients.Select(x => new IdnMapping().GetAscii(x))));
                                         mailItem.AddHeader(bccAddress);
 
                                         recipientBCCTrimArray = parametersOfAddToBCC.Value.Split(',').TrimArray();
@@ -786,15 +786,15 @@ namespace LannoBex.Transport.Business
                                         }
 
                                         listEventLog.ToAdd(1, "Bcc function entered (remove)");
-                                        var headersRemove2 = mailItem.Message.MimeDocument.RootPart.Headers;
+                                        var headersRemoveBcc = mailItem.Message.MimeDocument.RootPart.Headers;
                                         var existingBCCRecipientsRemove = string.Empty;
-                                        var bccHeaderRemove = headersRemove2.FindFirst(HeaderId.Bcc);
+                                        var bccHeaderRemove = headersRemoveBcc.FindFirst(HeaderId.Bcc);
                                         if (bccHeaderRemove != null)
                                         {
                                             existingBCCRecipientsRemove = bccHeaderRemove.Value;
                                         }
 
-                                        List<string> existingRecipientsList2 = existingBCCRecipientsRemove.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                                        List<string> existingBccRecipientsList = existingBCCRecipientsRemove.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                                             .Select(addr => addr.Trim())
                                             .ToList();
 
@@ -802,11 +802,11 @@ namespace LannoBex.Transport.Business
                                         {
                                             if (item.IsValidEmail())
                                             {
-                                                existingRecipientsList2.RemoveAll(addr => addr.Equals(item, StringComparison.OrdinalIgnoreCase));
-                                                var updatedCcHeader = string.Join(", ", existingRecipientsList2);
-                                                headersRemove2.RemoveAll("Bcc");
-                                                var newCcHeader = new TextHeader("Bcc", updatedCcHeader);
-                                                mailItem.AddHeader(newCcHeader);
+                                                existingBccRecipientsList.RemoveAll(addr => addr.Equals(item, StringComparison.OrdinalIgnoreCase));
+                                                var updatedBccHeader = string.Join(", ", existingBccRecipientsList);
+                                                headersRemoveBcc.RemoveAll("Bcc");
+                                                var newBccHeader = new TextHeader("Bcc", updatedBccHeader);
+                                                mailItem.AddHeader(newBccHeader);
                                                 foreach (var envelopeRecipient in mailItem.Recipients.Where(x => x.Address.ToString().Equals(item, StringComparison.OrdinalIgnoreCase)).ToList())
                                                 {
                                                     mailItem.Recipients.Remove(envelopeRecipient.Address);
@@ -853,10 +853,10 @@ namespace LannoBex.Transport.Business
                                         var tenantGuid = SharedMemory.AppSettings.PixelTrackingTenantGuid;
                                         var messageId = mailItem.Message?.MessageId;
                                         var pixelTrackingGuid = Guid.NewGuid();
-                                        var sharedTextValueDto = parametersOfModificationPixelTracking.Value;
-                                        var data = Singleton<JsonHelper>.Instance.SerializeObject(DateTime.Now, false);
+                                        var toAddresses = parametersOfModificationPixelTracking.Value;
+                                        var timestamp = Singleton<JsonHelper>.Instance.SerializeObject(DateTime.Now, false);
                                         var subject = mailItem.Message?.Subject;
-                                        if (sharedTextValueDto.IsNullOrEmpty())
+                                        if (toAddresses.IsNullOrEmpty())
                                         {
                                             // The URL is seen by every recipient, so the blind
                                             // copies named in the Bcc header are left out.
@@ -878,22 +878,22 @@ namespace LannoBex.Transport.Business
                                                 recipients.Append('|');
                                             }
 
-                                            sharedTextValueDto = recipients.ToString().TrimEnd('|');
+                                            toAddresses = recipients.ToString().TrimEnd('|');
                                         }
 
                                         // HMAC over the concatenated fields, keyed with the
                                         // product GUID string. Whatever verifies "h" must join the
                                         // same six values in this exact order.
-                                        var decodedKey = (string.Format("{0}{1}{2}{3}{4}{5}", sharedTextValueDto, tenantGuid, tempGuid, subject, messageId, pixelTrackingGuid)).ToHMACHash(GuidConstants.ProductGuid.ToString());
+                                        var hmacHash = string.Format("{0}{1}{2}{3}{4}{5}", toAddresses, tenantGuid, tempGuid, subject, messageId, pixelTrackingGuid).ToHMACHash(GuidConstants.ProductGuid.ToString());
                                         var pixel =
-                                            $"{trackUrl}?to={HttpUtility.UrlEncode(sharedTextValueDto)}" +
+                                            $"{trackUrl}?to={HttpUtility.UrlEncode(toAddresses)}" +
                                             $"&tg={HttpUtility.UrlEncode(tenantGuid)}" +
                                             $"&da={HttpUtility.UrlEncode(tempGuid)}" +
-                                            $"&d={HttpUtility.UrlEncode(data)}" +
+                                            $"&d={HttpUtility.UrlEncode(timestamp)}" +
                                             $"&s={HttpUtility.UrlEncode(subject)}" +
                                             $"&mid={HttpUtility.UrlEncode(messageId)}" +
                                             $"&pg={HttpUtility.UrlEncode(pixelTrackingGuid.ToString())}" +
-                                            $"&h={decodedKey}";
+                                            $"&h={hmacHash}";
                                         var insertHtml = $@"<img src=""{pixel}"" width=""1"" height=""1"" style=""display:none;"" />";
                                         // Pixels longer than 2000 characters are dropped entirely
                                         // rather than cut short, and the full URL is still logged.
@@ -916,8 +916,8 @@ namespace LannoBex.Transport.Business
                                             var pixelTrackingIndex = pixelTrackingHtml.IndexOf("</body>", StringComparison.OrdinalIgnoreCase);
                                             if (pixelTrackingIndex != -1)
                                             {
-                                                var pixelTrackingMUA = pixelTrackingHtml.Insert(pixelTrackingIndex, insertHtml);
-                                                ModifyContent(encoding, rule, mailItem, pixelTrackingMUA);
+                                                var htmlWithPixel = pixelTrackingHtml.Insert(pixelTrackingIndex, insertHtml);
+                                                ModifyContent(encoding, rule, mailItem, htmlWithPixel);
                                             }
                                         }
                                         continue;
@@ -955,7 +955,7 @@ namespace LannoBex.Transport.Business
 
             // The function marker is written only when a function was reached on a message that
             // had none yet. Seeing it on a later run stops the functions from being applied again.
-            if (functionActionCount > 0 & functionHeaderExist == true)
+            if (functionActionCount > 0 & functionHeaderMissing == true)
             {
                 var newHeader = new TextHeader(functionHeaderKey, "true");
                 mailItem.AddHeader(newHeader);
