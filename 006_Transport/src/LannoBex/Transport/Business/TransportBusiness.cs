@@ -1178,7 +1178,7 @@ namespace LannoBex.Transport.Business
 
                             case ActionTypeEnum.Disclaimer:
                                 var headerKeyDisclamer = "X-LannoBex-Disclaimer";
-                                var isActionApplied2 = true;
+                                var isDisclaimerApplied = true;
                                 var disclaimer = disclaimers.FirstOrDefault(x => x.RowGuid == action.ActionGuid);
                                 if (disclaimer == null)
                                 {
@@ -1190,12 +1190,12 @@ namespace LannoBex.Transport.Business
                                     listEventLog.ToAdd(2, "\t\t\tDontAddIfPresent is active");
                                     if (tci.Headers.FirstOrDefault(x => x.Name.ToLowerEng().StartsWith(headerKeyDisclamer.ToLowerEng())) != null)
                                     {
-                                        isActionApplied2 = false;
+                                        isDisclaimerApplied = false;
                                         listEventLog.ToAdd(2, "'" + disclaimer.DisplayName + "' in header, passed");
                                     }
                                 }
 
-                                if (isActionApplied2)
+                                if (isDisclaimerApplied)
                                 {
                                     var disclaimerContent = GetCachedLoadTemplate(disclaimer);
                                     var disclaimerResult = InsertContent(encoding, rule, mailItem, $"<div id=\"LannoBexDisclaimer_{tci.From.Address}_{action.ActionGuid}\">{disclaimerContent}</div>", disclaimer.Behaviour);
@@ -1243,8 +1243,8 @@ namespace LannoBex.Transport.Business
 
             // Every message that gets this far is marked processed, whether or not any rule
             // matched.
-            var pHeader2 = new TextHeader("X-ProcessedBy-LannoBex", "true");
-            mailItem.AddHeader(pHeader2);
+            var processedHeader = new TextHeader("X-ProcessedBy-LannoBex", "true");
+            mailItem.AddHeader(processedHeader);
             listEventLog.ToAdd(0, "LannoBex header added");
             listEventLog.ToAdd(0, $"End of OnCategorized, return true");
             WriteToEventLog(listEventLog, EventLogEntryType.Information);
@@ -1561,10 +1561,10 @@ namespace LannoBex.Transport.Business
                         case BehaviourType.English.PrependEnterpriceToMessage:
                             // Inserted right after the '>' of the opening <body …> tag. When there
                             // is no body tag, it is put in front of the whole content with a <br>.
-                            var level = body.ToLower().IndexOf("<body");
-                            if (level != -1)
+                            var bodyTagIndex = body.ToLower().IndexOf("<body");
+                            if (bodyTagIndex != -1)
                             {
-                                for (int i = level; i < body.Length; i++)
+                                for (int i = bodyTagIndex; i < body.Length; i++)
                                 {
                                     if (body[i].Equals('>'))
                                     {
@@ -1604,8 +1604,8 @@ namespace LannoBex.Transport.Business
                                     conditions = conditions.Distinct().ToList();
                                 }
 
-                                var myRules = SeparatorRulesLoader.FromArray(conditions.Select(x => x.Item1).ToList());
-                                newBody = SignatureInserter.InsertContentBasedOnConditions(body, template, myRules, true);
+                                var separatorRules = SeparatorRulesLoader.FromArray(conditions.Select(x => x.Item1).ToList());
+                                newBody = SignatureInserter.InsertContentBasedOnConditions(body, template, separatorRules, true);
                                 tags.Add($"Template added above the seperator");
                                 isContentEdited = true;
                             }
@@ -1621,13 +1621,13 @@ namespace LannoBex.Transport.Business
                         case BehaviourType.English.PlaceAfterMessageNotSeperatorLine:
                             // Found on the lowercased copy. The index is valid on the original
                             // only because lowercasing keeps the string the same length.
-                            var levelBody = body.ToLower().IndexOf("</body>");
-                            if (levelBody != -1)
+                            var closingBodyTagIndex = body.ToLower().IndexOf("</body>");
+                            if (closingBodyTagIndex != -1)
                             {
                                 // Only the text before the first </body> is kept, the template and
                                 // a closing tag are appended, and anything that followed </body>
                                 // is not carried over.
-                                newBody = body.Substring(0, levelBody) + template + $"</body>";
+                                newBody = body.Substring(0, closingBodyTagIndex) + template + $"</body>";
                                 tags.Add($"Template append to body");
                             }
                             else
