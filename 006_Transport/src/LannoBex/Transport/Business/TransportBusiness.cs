@@ -420,7 +420,7 @@ namespace LannoBex.Transport.Business
                                         continue;
 
                                     case ModificationSentenceCase:
-                                        var sentenceCaseSubject = Convert.ToString(mailItem.Message.Subject);
+                                        var sentenceCaseSubject = mailItem.Message.Subject;
                                         if (sentenceCaseSubject.IsNullOrEmpty())
                                         {
                                             listEventLog.ToAdd(2, "Subject is empty, continue");
@@ -440,7 +440,7 @@ namespace LannoBex.Transport.Business
                                         continue;
 
                                     case ModificationTitleCaseType:
-                                        var titleCaseSubject = Convert.ToString(mailItem.Message.Subject);
+                                        var titleCaseSubject = mailItem.Message.Subject;
                                         if (titleCaseSubject.IsNullOrEmpty())
                                         {
                                             listEventLog.ToAdd(2, "Subject is empty , continue");
@@ -449,7 +449,7 @@ namespace LannoBex.Transport.Business
                                         // Lowered first because ToTitleCase leaves all-caps words
                                         // unchanged. "HELLO WORLD" becomes "Hello World" only
                                         // after lowering.
-                                        mailItem.Message.Subject = turkeyCultureInfo.TextInfo.ToTitleCase(turkeyCultureInfo.TextInfo.ToLower(Convert.ToString(titleCaseSubject)));
+                                        mailItem.Message.Subject = turkeyCultureInfo.TextInfo.ToTitleCase(turkeyCultureInfo.TextInfo.ToLower(titleCaseSubject));
                                         listEventLog.ToAdd(2, "Subject converted to Title Case");
                                         continue;
 
@@ -963,7 +963,7 @@ namespace LannoBex.Transport.Business
             }
 
             listEventLog.ToAdd(0, $"End of OnSubmit, return true");
-            EventLogHelper.WriteLog((string.Join(Environment.NewLine, listEventLog.ToArray())));
+            EventLogHelper.WriteLog(string.Join(Environment.NewLine, listEventLog.ToArray()));
             return true;
         }
 
@@ -1253,7 +1253,7 @@ namespace LannoBex.Transport.Business
 
         private void WriteToEventLog(List<string> listEventLog, EventLogEntryType logEntryType = EventLogEntryType.Information, int eventId = 0)
         {
-            EventLogHelper.WriteLog((string.Join(Environment.NewLine, listEventLog.ToArray())), logEntryType, eventId);
+            EventLogHelper.WriteLog(string.Join(Environment.NewLine, listEventLog.ToArray()), logEntryType, eventId);
         }
 
         /// <summary>
@@ -1654,7 +1654,6 @@ namespace LannoBex.Transport.Business
                 // Content-Type encoding, that encoding is used instead, and it must match the one
                 // used in HtmlToHtml above.
                 var writeEncoding = Encoding.GetEncoding(encoding.WebName);
-                var newBodyResult = newBody;
                 if (rule.Options.Encoding.HeaderContentTypeEncodingEnabled == 1)
                 {
                     writeEncoding = Encoding.GetEncoding(rule.Options.Encoding.HeaderContentTypeEncoding);
@@ -1675,7 +1674,7 @@ namespace LannoBex.Transport.Business
                     {
                         using (var sw = new StreamWriter(writeStream, writeEncoding))
                         {
-                            sw.Write(newBodyResult);
+                            sw.Write(newBody);
                         }
                     }
 
@@ -1738,7 +1737,6 @@ namespace LannoBex.Transport.Business
             }
 
             var writeEncoding = Encoding.GetEncoding(encoding.WebName);
-            var newBodyResult = newBody;
             if (rule.Options.Encoding.HeaderContentTypeEncodingEnabled == 1)
             {
                 writeEncoding = Encoding.GetEncoding(rule.Options.Encoding.HeaderContentTypeEncoding);
@@ -1755,7 +1753,7 @@ namespace LannoBex.Transport.Business
             {
                 using (var sw = new StreamWriter(writeStream, writeEncoding))
                 {
-                    sw.Write(newBodyResult);
+                    sw.Write(newBody);
                 }
             }
         }
