@@ -169,12 +169,12 @@ namespace LannoBex.Transport.Extensions
         {
             try
             {
-                var headerFind = mailItem.Message.MimeDocument.RootPart.Headers;
-                if (headerFind.FindFirst(header.Name) == null)
+                var headers = mailItem.Message.MimeDocument.RootPart.Headers;
+                if (headers.FindFirst(header.Name) == null)
                 {
-                    Microsoft.Exchange.Data.Mime.MimeNode lastChild = headerFind.LastChild;
-                    headerFind.InsertAfter(header, lastChild);
-                };
+                    Microsoft.Exchange.Data.Mime.MimeNode lastChild = headers.LastChild;
+                    headers.InsertAfter(header, lastChild);
+                }
 
                 return true;
             }
