@@ -32,7 +32,7 @@ namespace LannoBex.Transport.Routing
                 if (SharedMemory.VerboseLogEnabled == 2)
                 {
                     var memory = SharedMemory.GetCacheSize(); // tüm cache size debug/verbose level = 2 bilgi amaçlı
-                    transportBusiness.Log.WriteLog($"CacheKeyCount: {SharedMemory.GetCacheKeyCount()} / CacheSize: {memory} byte", false, EventLogEntryType.Information, 0);
+                    transportBusiness.Log.WriteLog($"CacheKeyCount: {SharedMemory.GetCacheKeyCount()} / CacheSize: {memory} byte", false, EventLogEntryType.Information, SharedConstants.EventId_Information);
                 }
 
                 var forceClearCache = Singleton<RegistryHelper>.Instance.GetValue<int>("ForceNCAgentCacheClear", 0);
